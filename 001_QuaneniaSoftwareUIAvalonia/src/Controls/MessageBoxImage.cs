@@ -29,4 +29,5 @@ public enum MessageBoxImage
   /// A question message icon is displayed.
   /// </summary>
   Question,
+  Stop = Error,
 }

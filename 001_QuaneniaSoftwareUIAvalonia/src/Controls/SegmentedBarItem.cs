@@ -109,9 +109,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			{
 				// Verify released on the same item
 				var pp = e.GetCurrentPoint(this);
-				// Falls back to a 4x4 tap size when the source has no top level or platform
+				// Falls back to a 4x4 tap size when the application has no platform
 				// settings.
-				var tapSize = (TopLevel.GetTopLevel(e.Source as Visual)?.PlatformSettings)?.GetTapSize(pp.Pointer.Type) ?? new Size(4, 4);
+				var tapSize = Application.Current?.PlatformSettings?.GetTapSize(pp.Pointer.Type) ?? new Size(4, 4);
 				// A zero-size rect at the press point, grown by the tap size on each side; with
 				// the 4x4 fallback, a press at (10,10) gives a 8x8 area from (6,6) to (14,14).
 				var tapRect = new Rect(this.pressedPoint.Value, new Size()).Inflate(new Thickness(tapSize.Width, tapSize.Height));

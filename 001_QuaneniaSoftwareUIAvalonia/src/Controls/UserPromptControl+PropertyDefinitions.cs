@@ -476,7 +476,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 
         #region EventHandlers
 
-        private void OnGotFocus(object sender, GotFocusEventArgs e)
+        private void OnGotFocus(object sender, FocusChangedEventArgs e)
         {
             // This guard covers an event raised again before the unsubscribe on the next line
             // takes effect.

@@ -5,6 +5,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
     using QuaneniaSoftware.Logging;
     using global::Avalonia.Controls;
     using global::Avalonia.Input;
+    using global::Avalonia.Input.Platform;
     using global::Avalonia.Threading;
 
     /// <inheritdoc />

@@ -19,4 +19,5 @@ public enum UserPromptDisplayMode
   /// An overlay is forced to be displayed.
   /// </summary>
   Overlay,
+  Modal = Dialog,
 }

@@ -42,7 +42,7 @@ public class UserPromptWindow : Window {
 
 		// On Linux, disable system decorations and use our own custom title bar
 		if (OperatingSystem.IsLinux()) {
-			SystemDecorations = SystemDecorations.None;
+			WindowDecorations = WindowDecorations.None;
 		}
 		// On Windows, don't show the window in the taskbar
 		else if (OperatingSystem.IsWindows()) {
@@ -170,7 +170,7 @@ public class UserPromptWindow : Window {
 		bool customTitleBarNeeded;
 		// The Linux branch in the constructor sets SystemDecorations to None, so this condition
 		// holds there too. Only platforms other than Windows and Linux keep the system title bar.
-		if (OperatingSystem.IsWindows() || !SystemDecorations.HasFlag(SystemDecorations.Full)) {
+		if (OperatingSystem.IsWindows() || !WindowDecorations.HasFlag(WindowDecorations.Full)) {
 			// We need to set up our own title bar if we are on Windows
 			// or if we aren't showing any system decorations
 			customTitleBarNeeded = true;

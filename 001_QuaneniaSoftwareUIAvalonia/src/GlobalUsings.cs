@@ -1,0 +1,13 @@
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using System.Threading.Tasks;
+global using System.Windows.Input;
+global using Avalonia;
+global using Avalonia.Controls;
+global using Avalonia.Controls.Primitives;
+global using Avalonia.Data;
+global using Avalonia.Interactivity;
+global using Avalonia.Styling;
+global using JetBrains.Annotations;
+global using AssemblyInfo = QuaneniaSoftware.Properties.Fundamentals.AssemblyInfo;
