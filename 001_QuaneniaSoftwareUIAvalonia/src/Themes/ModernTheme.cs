@@ -1,3 +1,4 @@
+using Avalonia.Markup.Xaml;
 using QuaneniaSoftware.UI.Avalonia.Themes.Generation;
 
 namespace QuaneniaSoftware.UI.Avalonia.Themes;
@@ -6,7 +7,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 /// Represents the theme that an application adds to its styles to use the controls: it holds the
 /// theme resources and the control themes of every registered UI assembly.
 /// </summary>
-public class ModernTheme : Styles {
+public partial class ModernTheme : Styles {
 
 	private readonly List<IResourceProvider> controlThemeDictionaries = new();
 	private ThemeDefinition? definition;
@@ -16,6 +17,8 @@ public class ModernTheme : Styles {
 	/// </summary>
 	public ModernTheme() {
 		BootstrapperFundamentals.Initialize();
+		// The resources and control themes come first: the control theme dictionaries look them up.
+		AvaloniaXamlLoader.Load(this);
 		this.UpdateControlThemes();
 	}
 
