@@ -65,6 +65,10 @@ public partial class WebView2 : NativeControlHost, IDisposable
         }
     }
 
+    public WebView2(CoreWebView2Environment environment) : this(environment, null)
+    {
+    }
+
     public WebView2()
     {
         IsVisible = false;
