@@ -15,7 +15,7 @@ namespace VELMENIX.Login.Views
     /// <summary>
     /// Sign-in window that hides or closes itself on request from its view model.
     /// </summary>
-    public class LoginView : Window
+    public partial class LoginView : Window
     {
         public LoginView()
         {
@@ -29,15 +29,6 @@ namespace VELMENIX.Login.Views
                 if (e.Hide) Hide();
                 if (e.Close) Close();
             });
-        }
-        [global::System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.1.3.0")]
-        [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
         }
     }
 }
