@@ -1,12 +1,20 @@
+using System;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using CommunityToolkit.Mvvm.Messaging;
 using VELMENIX.Common;
 using VELMENIX.Login.ViewModels;
 using VELMENIX.Login.Views;
+using VELMENIX.Login.XrayCore;
+using VELMENIX.Messengers;
 using VELMENIX.Models;
+using VELMENIX.WebBrowner.ViewModels;
+using VELMENIX.WebBrowner.Views;
 
 namespace VELMENIX.Desktop;
 
@@ -29,13 +37,40 @@ public partial class App : Application
             var viewModel = new LoginViewModel();
             var view = new LoginView { DataContext = viewModel };
             viewModel.Window = view;
+            viewModel.LoginSucceed += (_, _) => ShowMainWindow(viewModel, desktop);
             desktop.MainWindow = view;
             desktop.Exit += (_, _) =>
             {
                 AppState.IsExiting = true;
                 AppState.CancellationTokenSource.Cancel();
+                // The watchdog stops the proxy when it sees IsExiting, but the process ends first.
+                XrayController.XrayStop();
             };
         }
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// After the login the main window, showing the accounts' browser, replaces the login window,
+    /// and the session watchdog starts.
+    /// </summary>
+    internal static Window ShowMainWindow(LoginViewModel viewModel, IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        var browner = new WebBrownerViewModel();
+        var mainWindow = new Window
+        {
+            DataContext = browner,
+            Title = AppState.Software?.DisplayName,
+            Icon = (WindowIcon)new IconConverter().Convert([browner.Icon], typeof(WindowIcon), null, CultureInfo.CurrentCulture),
+            Content = new WebBrownerView(),
+            Width = 1280,
+            Height = 800,
+        };
+        if (desktop != null)
+            desktop.MainWindow = mainWindow;
+        mainWindow.Show();
+        WeakReferenceMessenger.Default.Send(new WindowStateChangedMessage { Sender = new WeakReference(viewModel), Close = true });
+        viewModel.CheckThread();
+        return mainWindow;
     }
 }
