@@ -2,10 +2,13 @@
 # Starts the program against the server stand-in on this machine.
 #   bash run.sh              run on $DISPLAY, or under Xvfb when there is none
 #   bash run.sh --shot N     (or SHOT=N) take shot.png of the screen after N seconds, then quit
+#   bash run.sh --proxy ...  (or PROXY=1) the stand-in answers a socks address: the program reaches
+#                            https://portal.example through its v2ray and a second v2ray, the far end
 set -euo pipefail
 cd "$(dirname "$0")"
+[ "${1:-}" = --proxy ] && PROXY=1 && shift
 [ "${1:-}" = --shot ] && SHOT=$2
-SHOT=${SHOT:-}
+SHOT=${SHOT:-} PROXY=${PROXY:-} farend=
 sudo=; [ "$(id -u)" = 0 ] || sudo=sudo
 
 # What the run needs from Debian, installed when missing.
@@ -21,11 +24,12 @@ if [ ${#pkgs[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive $sudo apt-get install -y --no-install-recommends "${pkgs[@]}"
 fi
 
-# The stand-in serves https://127.0.0.1 with a certificate made here once and trusted by the system.
+# The stand-in serves https://127.0.0.1 and https://portal.example with a certificate made here once
+# and trusted by the system.
 mkdir -p .run
-if [ ! -f .run/cert.pem ]; then
+if ! openssl x509 -in .run/cert.pem -noout -checkhost portal.example 2>/dev/null | grep -q 'does match'; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" \
-    -addext "subjectAltName=IP:127.0.0.1" -keyout .run/key.pem -out .run/cert.pem
+    -addext "subjectAltName=IP:127.0.0.1,DNS:portal.example" -keyout .run/key.pem -out .run/cert.pem
 fi
 trusted=/usr/local/share/ca-certificates/velmenix-127.0.0.1.crt
 if ! cmp -s .run/cert.pem "$trusted"; then
@@ -47,16 +51,32 @@ app=VELMENIX.Desktop/bin/Debug/net10.0
 }
 EOF
 
+if [ -n "$PROXY" ]; then
+  # The stand-in's data with a socks address for the server; the far end, a second v2ray, listens there
+  # and resolves portal.example to this machine.
+  sed 's|"serverUri": "127.0.0.1"|"serverUri": "socks://127.0.0.1:10808"|' stubs/VelmenixServer/data.json > .run/data-proxy.json
+  export Data=$PWD/.run/data-proxy.json
+  cat > .run/far-end.json <<'EOF'
+{
+  "dns": { "hosts": { "portal.example": "127.0.0.1" } },
+  "inbounds": [{ "listen": "127.0.0.1", "port": 10808, "protocol": "socks" }],
+  "outbounds": [{ "protocol": "freedom", "settings": { "domainStrategy": "UseIP" } }]
+}
+EOF
+  v2ray -c .run/far-end.json > .run/far-end.log 2>&1 &
+  farend=$!
+fi
 dotnet stubs/VelmenixServer/bin/Debug/net10.0/VelmenixServer.dll --Cert="$PWD/.run/cert.pem" --Key="$PWD/.run/key.pem" > .run/server.log 2>&1 &
 server=$!
-trap 'kill $server' EXIT
+trap 'kill $server $farend' EXIT
 for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null && break; sleep 0.2; done
 
 on_display() {
   if [ -n "${DISPLAY:-}" ]; then "$@"; else xvfb-run -a -s "-screen 0 1280x800x24" "$@"; fi
 }
 if [ -n "$SHOT" ]; then
-  on_display bash -c '"$1" & sleep "$2"; import -window root "$3"; kill $!' - "$app/VELMENIX.Desktop" "$SHOT" "$PWD/shot.png"
+  # A signal skips the program's own stop of its proxy, so its children are ended with it.
+  on_display bash -c '"$1" & sleep "$2"; import -window root "$3"; kill $(ps -o pid= --ppid $!) $!' - "$app/VELMENIX.Desktop" "$SHOT" "$PWD/shot.png"
   echo "screenshot: $PWD/shot.png"
 else
   on_display "$app/VELMENIX.Desktop"

@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using VELMENIX.Common;
 using VELMENIX.Login.ViewModels;
 using VELMENIX.Login.Views;
-using VELMENIX.Login.XrayCore;
 using VELMENIX.Messengers;
 using VELMENIX.Models;
 using VELMENIX.WebBrowner.ViewModels;
@@ -43,8 +42,6 @@ public partial class App : Application
             {
                 AppState.IsExiting = true;
                 AppState.CancellationTokenSource.Cancel();
-                // The watchdog stops the proxy when it sees IsExiting, but the process ends first.
-                XrayController.XrayStop();
             };
         }
         base.OnFrameworkInitializationCompleted();

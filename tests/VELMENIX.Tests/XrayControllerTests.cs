@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using VELMENIX.Login.XrayCore;
 using VELMENIX.Models;
@@ -55,5 +56,22 @@ public class XrayControllerTests : IDisposable
             XrayController.CheckRunning();
         }
         Assert.Equal($"-c {ConfigPath}", Log()[1]);
+    }
+
+    // With Debian's v2ray: Init returns once its HTTP inbound listens, and XrayStop closes it.
+    [Fact]
+    public void XrayStop_ends_the_program()
+    {
+        AppState.AppSetting.XrayPath = "v2ray";
+        XrayController.Init("socks://127.0.0.1:1080");
+        new TcpClient("127.0.0.1", XrayController.HttpPort).Dispose();
+        XrayController.XrayStop();
+        var ended = false;
+        for (var i = 0; i < 50 && !ended; i++)
+        {
+            try { new TcpClient("127.0.0.1", XrayController.HttpPort).Dispose(); Thread.Sleep(100); }
+            catch (SocketException) { ended = true; }
+        }
+        Assert.True(ended);
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
+using System.Threading;
 using VELMENIX.Models;
 
 namespace VELMENIX.Login.XrayCore;
@@ -12,17 +13,23 @@ namespace VELMENIX.Login.XrayCore;
 /// Runs the proxy program (AppSetting.XrayPath, started as "-c config") with a config beside the
 /// program: an HTTP inbound on 127.0.0.1:HttpPort and one outbound to the server the address names.
 /// Addresses: socks://host:port, http://host:port or vmess://uuid@host:port.
+/// The program is stopped when this process exits (Environment.Exit included; a signal skips it).
 /// </summary>
 public static class XrayController
 {
     private static readonly string ConfigPath = Path.Combine(AppContext.BaseDirectory, "xray.json");
     private static Process _process;
 
+    static XrayController() => AppDomain.CurrentDomain.ProcessExit += (_, _) => XrayStop();
+
     /// <summary>
     /// The local port of the HTTP inbound, free when Init picked it.
     /// </summary>
     public static int HttpPort { get; private set; }
 
+    /// <summary>
+    /// Starts the program and returns once its HTTP inbound takes connections (at most 5 s), or it has exited.
+    /// </summary>
     public static void Init(string serverUri)
     {
         var uri = new Uri(serverUri);
@@ -39,6 +46,11 @@ public static class XrayController
             outbounds = new[] { new { protocol = uri.Scheme, settings } },
         }));
         _process = Process.Start(AppState.AppSetting.XrayPath, ["-c", ConfigPath]);
+        for (var i = 0; i < 50 && !_process.HasExited; i++)
+        {
+            try { new TcpClient("127.0.0.1", HttpPort).Dispose(); break; }
+            catch (SocketException) { Thread.Sleep(100); }
+        }
     }
 
     public static void DeleteConfig()
