@@ -20,18 +20,14 @@ public class DelegateCommand<T> : ICommand {
 	}
 
 	/// <summary>
-	/// Occurs when whether the command can run may have changed.
+	/// Occurs when whether the command can run may have changed; it depends only on the parameter,
+	/// so this is never raised.
 	/// </summary>
-	public event EventHandler? CanExecuteChanged;
+	public event EventHandler? CanExecuteChanged { add { } remove { } }
 
 	/// <inheritdoc/>
 	public bool CanExecute(object? parameter) => canExecute?.Invoke((T)parameter!) ?? true;
 
 	/// <inheritdoc/>
 	public void Execute(object? parameter) => execute((T)parameter!);
-
-	/// <summary>
-	/// Raises <see cref="CanExecuteChanged"/>.
-	/// </summary>
-	public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
