@@ -1,8 +1,7 @@
 // Stand-in for the portal server (the program's API and web pages at https://portal.example).
 // It answers from data.json (or the file named by the "Data" option) and refuses every login and
 // every session validation. HTTPS on 127.0.0.1:443 with the PEM certificate and key named by the
-// "Cert" and "Key" options; plain HTTP on 127.0.0.1 too when the "HttpPort" option is given.
-// Options come as --Cert=path arguments or as environment variables (Cert, Key, HttpPort, Data).
+// "Cert" and "Key" options. Options come as --Cert=path arguments or as environment variables (Cert, Key, Data).
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
@@ -12,11 +11,7 @@ var builder = WebApplication.CreateBuilder(args);
 var config = builder.Configuration;
 var data = JsonSerializer.Deserialize<PortalData>(File.ReadAllText(config["Data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json")), JsonSerializerOptions.Web)!;
 builder.WebHost.ConfigureKestrel(kestrel =>
-{
-    kestrel.Listen(IPAddress.Loopback, 443, listen => listen.UseHttps(X509Certificate2.CreateFromPemFile(config["Cert"]!, config["Key"])));
-    if (config["HttpPort"] is { } httpPort)
-        kestrel.Listen(IPAddress.Loopback, int.Parse(httpPort));
-});
+    kestrel.Listen(IPAddress.Loopback, 443, listen => listen.UseHttps(X509Certificate2.CreateFromPemFile(config["Cert"]!, config["Key"]))));
 var app = builder.Build();
 
 // Software ids start at 1, so 0 means "not given" like null; with neither id nor name the first one answers.

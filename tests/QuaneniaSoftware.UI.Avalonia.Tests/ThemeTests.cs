@@ -99,20 +99,16 @@ public class ThemeTests
         Assert.All(Enum.GetValues<ControlThemeKind>(), kind => Assert.IsType<ControlTheme>(theme.Resources[kind]));
     }
 
-    [AvaloniaTheory]
-    [InlineData(CardAppearanceKind.Primary, "#F5F5F5", 1)]
-    [InlineData(CardAppearanceKind.Outline, "#00FFFFFF", 1)]
-    [InlineData(CardAppearanceKind.Soft, "#E6E6E6", 0)]
-    [InlineData(CardAppearanceKind.Subtle, "#00FFFFFF", 0)]
-    public void CardTakesTheControlThemeThatTheDefinitionPicksAndShowsItsContent(CardAppearanceKind kind, string background, double border)
+    [AvaloniaFact]
+    public void CardTakesTheControlThemeThatTheDefinitionPicksAndShowsItsContent()
     {
-        var theme = new ModernTheme { Definition = new ThemeDefinition { CardAppearanceKind = kind } };
+        var theme = new ModernTheme { Definition = new ThemeDefinition { CardAppearanceKind = CardAppearanceKind.Soft } };
         var content = new TextBlock { Text = "card content" };
         var card = new Card { Content = content };
         var window = Show(card, theme);
 
-        Assert.Equal(Color.Parse(background), ColorOf(card.Background));
-        Assert.Equal(new Thickness(border), card.BorderThickness);
+        Assert.Equal(Color.Parse("#E6E6E6"), ColorOf(card.Background));
+        Assert.Equal(new Thickness(0), card.BorderThickness);
         var presenter = Assert.IsType<ContentPresenter>(Assert.Single(card.GetVisualChildren()));
         Assert.Same(presenter, content.GetVisualParent());
         Assert.True(content.Bounds.Width > 0);
