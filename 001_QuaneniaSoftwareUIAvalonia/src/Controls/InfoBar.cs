@@ -414,6 +414,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			// Close the InfoBar if the CloseButtonCommand hasn't been set
 			if (!e.Handled && CloseButtonCommand == null)
 				IsOpen = false;
+			else if (e.Handled)
+				this.closeReason = InfoBarCloseReason.Programmatic;
 		}
 
 		/// <summary>

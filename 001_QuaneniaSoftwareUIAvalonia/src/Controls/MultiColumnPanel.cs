@@ -95,6 +95,7 @@ public class MultiColumnPanel : Panel
 		// minimum.
 		var maxChildWidth = this.MinColumnWidth;
 		var accumulatedChildHeights = 0.0;
+		var visibleCount = controls.Count(x => x.IsVisible);
 
 		foreach (var control in controls)
 		{
@@ -108,7 +109,7 @@ public class MultiColumnPanel : Panel
 		var desiredWidth = (maxChildWidth * columnCount) + (horizontalSpacing * Math.Max(0, columnCount - 1));
 		// Single-column height: all children stacked with a gap between each pair. For one column
 		// this value is returned as is.
-		var desiredHeight = accumulatedChildHeights + (verticalSpacing * (controls.Count - 1));
+		var desiredHeight = accumulatedChildHeights + (verticalSpacing * (visibleCount - 1));
 
 		// When possible, calculate an ideal desired height since controls will be balanced between columns
 		if (columnCount > 1)
@@ -121,10 +122,12 @@ public class MultiColumnPanel : Panel
 			// Target height per column counts one spacing per child, matching how column heights
 			// accumulate below; the floor of 1 keeps the break test from firing while a column is
 			// still empty.
-			var idealColumnHeight = Math.Max(1, (accumulatedChildHeights + (verticalSpacing * controls.Count)) / columnCount);
+			var idealColumnHeight = Math.Max(1, (accumulatedChildHeights + (verticalSpacing * visibleCount)) / columnCount);
 			for (var i = 0; i < controls.Count; i++)
 			{
 				var control = controls[i];
+				if (!control.IsVisible)
+					continue;
 
 				// Check if this is the last control
 				if (currentColumnHeight >= idealColumnHeight || (i > 0 && columnIndex < columnCount - 1 && i == controls.Count - 1))
@@ -169,6 +172,8 @@ public class MultiColumnPanel : Panel
 		for (var i = 0; i < controls.Count; i++)
 		{
 			var control = controls[i];
+			if (!control.IsVisible)
+				continue;
 
 			// If not the last column and non-empty and adding another row would exceed the max size
 			if (columnIndex < columnCount - 1 && currentColumnHeight > 0 && currentColumnHeight + control.DesiredSize.Height > maxSize.Height)
@@ -199,7 +204,7 @@ public class MultiColumnPanel : Panel
 		var children = this.Children;
 		var horizontalSpacing = this.HorizontalSpacing;
 		var verticalSpacing = this.VerticalSpacing;
-		var calculatedColumnCount = GetColumnCount(finalSize.Width, children.Count);
+		var calculatedColumnCount = GetColumnCount(finalSize.Width, children.Count(x => x.IsVisible));
 		var childBounds = new Rect[children.Count];
 		// Distribution is bounded by the final height, so children may fit in fewer columns than
 		// calculated.
@@ -259,7 +264,7 @@ public class MultiColumnPanel : Panel
 		var children = this.Children;
 		var horizontalSpacing = this.HorizontalSpacing;
 		var verticalSpacing = this.VerticalSpacing;
-		var calculatedColumnCount = GetColumnCount(availableSize.Width, children.Count);
+		var calculatedColumnCount = GetColumnCount(availableSize.Width, children.Count(x => x.IsVisible));
 
 		// Measure height is an estimate of balanced columns; it is then used as the height limit
 		// to test how many columns are actually filled.

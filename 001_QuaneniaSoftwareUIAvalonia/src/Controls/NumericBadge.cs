@@ -57,9 +57,8 @@ public class NumericBadge : Badge
 		CountProperty.Changed.AddClassHandler<Badge>(static (c, _) => c.CoerceValue(IsActiveProperty));
 		CountProperty.Changed.AddClassHandler<Badge>(static (c, _) => c.CoerceValue(ContentControl.ContentProperty));
 
-		// The overflow format string is not re-coerced when it changes; its effect shows on the
-		// next content coercion.
 		OverflowCountProperty.Changed.AddClassHandler<Badge>(static (c, _) => c.CoerceValue(ContentControl.ContentProperty));
+		OverflowStringFormatProperty.Changed.AddClassHandler<Badge>(static (c, _) => c.CoerceValue(ContentControl.ContentProperty));
 
 		IsActiveWhenZeroProperty.Changed.AddClassHandler<Badge>(static (c, _) => c.CoerceValue(IsActiveProperty));
 	}

@@ -383,6 +383,15 @@ public sealed class UserPromptBuilder
     if (this.HeaderTemplate != null)
       Instance.HeaderTemplate = this.HeaderTemplate;
 
+    if (this.HorizontalScrollBarVisibility != null)
+      Instance.HorizontalScrollBarVisibility = this.HorizontalScrollBarVisibility.Value;
+
+    if (this.VerticalScrollBarVisibility != null)
+      Instance.VerticalScrollBarVisibility = this.VerticalScrollBarVisibility.Value;
+
+    if (this.Tag != null)
+      Instance.Tag = this.Tag;
+
     // If a close result was specified
     var buttons = _buttonsFactories.Select(factory => factory()).Where(button => button != null).ToList();
     // An explicit close result rewrites IsCancel on every custom button. Only buttons whose result

@@ -433,8 +433,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             CanExpandProperty.Changed.AddClassHandler<UserPromptControl>(OnStatePropertyChanged);
             HasCheckBoxContentProperty.Changed.AddClassHandler<UserPromptControl>(OnStatePropertyChanged);
 
-            // CanExpand depends on both header texts and on the content, so a change to any one of
-            // them recalculates it.
+            // A change to either header text recalculates CanExpand, which follows the content.
             ExpandedInformationCollapsedHeaderTextProperty.Changed.AddClassHandler<UserPromptControl>(OnExpandedChanged);
             ExpandedInformationExpandedHeaderTextProperty.Changed.AddClassHandler<UserPromptControl>(OnExpandedChanged);
 
@@ -486,9 +485,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             _hasHandledFirstFocus = true;
             this.GotFocus -= OnGotFocus;
 
-            // If focus landed on a focusable element itself, such as a button the user clicked, it
-            // is left there instead of being moved to the default button.
-            if ((e.Source is IInputElement element) && element.Focusable)
+            // If focus was placed by the pointer, such as on a button the user clicked, it is left
+            // there instead of being moved to the default button.
+            if (e.NavigationMethod == NavigationMethod.Pointer)
                 return;
 
             this.DetectAndFocusDefaultButton();
@@ -549,11 +548,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             if (!(obj is UserPromptControl self))
                 return;
 
-            // Header text alone is enough to show the expander, even when there is no content; for
-            // example, collapsed header text set with null content gives CanExpand true.
-            self.CanExpand = self.HasExpandedInformationContent ||
-                (self.ExpandedInformationCollapsedHeaderText != null) ||
-                (self.ExpandedInformationExpandedHeaderText != null);
+            // Header text alone does not show the expander; without content there is nothing to
+            // expand.
+            self.CanExpand = self.HasExpandedInformationContent;
         }
 
         private static void OnFooterImageSourceChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
@@ -575,7 +572,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             if (!(obj is UserPromptControl userPromptControl))
                 return;
 
-            // The current value is passed in so that it stays unchanged while there is no header.
+            // Recomputed from HasHeader and the header brushes on every change.
             userPromptControl.HasAlignedHeader = CalculateHasAlignedHeader(obj, userPromptControl.HasAlignedHeader);
         }
 
@@ -590,9 +587,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
                     (userPromptControl.HeaderBorderBrush != null));
             }
 
-            // Without a header the previous value is returned, so HasAlignedHeader keeps whatever
-            // it was before the header was removed.
-            return e;
+            // Without a header there is nothing to align.
+            return false;
         }
 
         private static void OnHeaderChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)

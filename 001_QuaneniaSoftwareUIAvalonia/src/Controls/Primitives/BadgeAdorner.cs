@@ -276,11 +276,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
       Canvas.SetLeft(badge, left);
       Canvas.SetTop(badge, top);
 
-      // The rectangle uses the computed left/top but compares against the adorned element's
-      // Bounds, which carry its own offset in its parent, so containment is tested in mixed
-      // coordinate spaces unless that offset is zero.
+      // The rectangle uses the computed left/top, which are local to the adorned element, so it is
+      // compared against the element's own size rather than its offset Bounds.
       var badgeRect = new Rect(left, top, ((Visual)badge).Bounds.Width, ((Visual)badge).Bounds.Height);
-      bool isBadgeWithinBounds = adorned.Bounds.Contains(badgeRect);
+      bool isBadgeWithinBounds = new Rect(adorned.Bounds.Size).Contains(badgeRect);
       // Clipping is only touched when the result changes, so repeated size or bounds events do not
       // force a new arrange of the whole adorner layer each time.
       if (AdornerLayer.GetIsClipEnabled(this) != isBadgeWithinBounds)

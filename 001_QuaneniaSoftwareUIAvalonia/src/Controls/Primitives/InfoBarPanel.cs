@@ -164,11 +164,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
                 layoutable.Arrange(rect3);
                 num1 = Math.Max(num1, desiredSize3.Height + y);
             }
+            // The next item sits VerticalSpacing below the header row, as MeasureWrapped counts it.
             double num5 = num1 + this.VerticalSpacing;
-            // When the header row started with text, its top offset is taken out again. The next
-            // item then sits VerticalSpacing below the text, not below the offset line.
-            if (control == this.titleElement || control == this.messageElement)
-                num5 -= this.titleTopOffset;
             foreach (Control child in controls)
             {
                 if (child != null && child != control)
@@ -298,10 +295,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
             if (this.contentPresenter != null)
             {
                 ((Layoutable)this.contentPresenter).Measure(new Size(width1, double.PositiveInfinity));
+                // ArrangeInline places the content VerticalSpacing below the header row.
                 maxHeight += this.VerticalSpacing + ((Layoutable)this.contentPresenter).DesiredSize.Height;
-                // The extra titleTopOffset makes the inline height agree with the wrapped layout,
-                // which also places text below the header.
-                maxHeight += this.titleTopOffset;
             }
             return new Size(num3, maxHeight);
         }
