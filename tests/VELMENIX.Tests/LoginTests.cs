@@ -55,8 +55,8 @@ public class LoginTests : IDisposable
         Assert.Equal(1, combo.ItemCount);
         Assert.Equal(2, ((ApiSoftwareDto)combo.SelectedItem).SoftwareId);
         Assert.Equal("https://127.0.0.1", AppState.AppSetting.ServerUri);
-        Assert.True(viewModel.IsLoading);
-        Assert.Single(view.GetVisualDescendants().OfType<RingSpinner>());
+        Assert.False(viewModel.IsLoading);
+        Assert.Empty(view.GetVisualDescendants().OfType<RingSpinner>());
         server.ShouldNotHaveCalled("*/api/version*");
     }
 

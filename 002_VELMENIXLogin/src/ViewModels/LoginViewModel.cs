@@ -63,16 +63,26 @@ namespace VELMENIX.Login.ViewModels
             TaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             Task.Factory.StartNew(async () => {
                 IsLoading = true;
-                // 获取服务器URL
-                await GetServer();
-                // 获取软件列表
-                await LoadSoftwares();
-                XrayController.DeleteConfig();
-                // InitializeWebView2
-                await InitializeWebView2();
-                // 检查版本更新
-                await CheckVersion();
-                IsLoading = false;
+                try
+                {
+                    // 获取服务器URL
+                    await GetServer();
+                    // 获取软件列表
+                    await LoadSoftwares();
+                    XrayController.DeleteConfig();
+                    // InitializeWebView2
+                    await InitializeWebView2();
+                    // 检查版本更新
+                    await CheckVersion();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("Failed to start: " + e.Message);
+                }
+                finally
+                {
+                    IsLoading = false;
+                }
             }, AppState.CancellationTokenSource.Token, TaskCreationOptions.None, TaskScheduler);
         }
 
@@ -150,6 +160,7 @@ namespace VELMENIX.Login.ViewModels
                         AppState.VelmenixApi.Client.WithOAuthBearerToken("");
                         AppState.License = null;
 
+                        errorCount = 0;
                         await Task.Factory.StartNew(async () => {
                             await UserPromptBuilder.Configure()
                                 .WithTitle("信息")
@@ -213,8 +224,9 @@ namespace VELMENIX.Login.ViewModels
                     var days = (int)timeSpan.TotalDays;
                     var timeSpan2 = TimeSpan.FromDays(timeSpan.TotalDays - days);
                     var hours = timeSpan2.Hours;
+                    var minutes = timeSpan2.Minutes;
                     var seconds = timeSpan2.Seconds;
-                    var timeRemaining = $"{-days}天 {-hours:D2}时 {-seconds:D2}秒";
+                    var timeRemaining = $"{-days}天 {-hours:D2}时 {-minutes:D2}分 {-seconds:D2}秒";
                     var message = "恭喜你、登录成功！\n剩余可用时间为 " + timeRemaining;
                     await UserPromptBuilder.Configure()
                         .WithTitle("信息")
@@ -343,6 +355,8 @@ namespace VELMENIX.Login.ViewModels
                 }.ShowDialog(_window);
             }
             var software = SelectedApiSoftwareDto;
+            if (software is null)
+                return;
             var versionInfo = FileVersionInfo.GetVersionInfo(Process.GetCurrentProcess().MainModule.FileName);
             if (new Version(software.Version) > new Version(versionInfo.FileVersion))
             {

@@ -49,8 +49,9 @@ public partial class SelectProfileViewModel : ObservableObject
             if (result.Success)
             {
                 ProfileInfos = new ObservableCollection<KeyValuePair<int, int>>(result.Data.Select(d => new KeyValuePair<int, int>(d.Key, d.Value)));
-                // Preselects the first profile, which requires at least one returned entry.
-                SelectedProfileInfo = ProfileInfos[0];
+                // Preselects the first profile when there is one.
+                if (ProfileInfos.Count > 0)
+                    SelectedProfileInfo = ProfileInfos[0];
             }
         }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
     }
