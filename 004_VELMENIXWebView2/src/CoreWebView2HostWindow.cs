@@ -243,7 +243,7 @@ public class CoreWebView2HostWindow : IDisposable
     private IntPtr WndProc(IntPtr hwnd, uint msg, nuint wParam, IntPtr lParam)
     {
         // Only WM_SIZE and WM_PAINT get extra handling, and every message, those two included,
-        // still goes on to DefWindowProc afterwards.
+        // still goes on to the window's original procedure afterwards.
         switch (msg)
         {
             case WM_SIZE:
@@ -254,8 +254,8 @@ public class CoreWebView2HostWindow : IDisposable
             case WM_PAINT:
                 {
                     // The fill uses the whole client rectangle rather than the update region.
-                    // BeginPaint/EndPaint are never called here, so DefWindowProc is what
-                    // validates the region afterwards.
+                    // BeginPaint/EndPaint are never called here, so the original procedure is
+                    // what validates the region afterwards.
                     GetClientRect(hwnd, out var c);
 
                     // The Graphics object holds a device context for the window, so it is disposed
@@ -273,9 +273,9 @@ public class CoreWebView2HostWindow : IDisposable
                 break;
         }
 
-        // Forwarding to DefWindowProc keeps default behaviour such as erasing, validation and
-        // destruction working for every message.
-        return DefWindowProc(hwnd, msg, wParam, lParam);
+        // Forwarding to the procedure that was subclassed keeps the window's own handling, such as
+        // erasing, validation and destruction, working for every message.
+        return CallWindowProc(_oldHandle, hwnd, msg, wParam, lParam);
     }
 
     /// <summary>

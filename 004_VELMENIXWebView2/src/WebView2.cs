@@ -240,7 +240,7 @@ public partial class WebView2 : NativeControlHost, IDisposable
     {
         // Reloading about:blank would just reload the blank page. Instead it navigates to the last
         // bound Source.
-        if (CoreWebView2?.Source == "about:blank")
+        if (CoreWebView2?.Source == "about:blank" && Source != null)
         {
             CoreWebView2.Navigate(Source);
             return;
@@ -340,7 +340,7 @@ public partial class WebView2 : NativeControlHost, IDisposable
                     // this process. Enabling and collecting still run on every initialization.
                     if (!string.IsNullOrWhiteSpace(ProfileName) && !_initDictionary.ContainsKey(ProfileName))
                     {
-                        if (!string.IsNullOrWhiteSpace(ExtensionFolder))
+                        if (Directory.Exists(ExtensionFolder))
                         {
                             var extDirs = Directory.GetDirectories(ExtensionFolder);
                             foreach (var directory in extDirs)
@@ -362,7 +362,9 @@ public partial class WebView2 : NativeControlHost, IDisposable
                             }
                             // Recorded even when some installs failed, so failed ones are not
                             // retried until the process restarts.
-                            _initDictionary.Add(ProfileName,true);
+                            // Another control of the same profile may have recorded it across the
+                            // awaits above, so the entry is set rather than added.
+                            _initDictionary[ProfileName] = true;
                         }
                        
                     }
@@ -421,8 +423,9 @@ public partial class WebView2 : NativeControlHost, IDisposable
                         ExtensionPlugInitializationCompleted(this,ExtensionPlugs);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Console.WriteLine("Failed to set up the extensions: " + ex.Message);
                 }
                 
             }
@@ -435,9 +438,10 @@ public partial class WebView2 : NativeControlHost, IDisposable
         }
         catch (Exception e)
         {
-            // Failures are only logged. The control can remain without a controller, and
-            // CoreWebView2 may still be null.
+            // Failures are logged and reported to the handlers. The control can remain without a
+            // controller, and CoreWebView2 may still be null.
             Console.WriteLine("Failed to initialize WebView2: " + e.Message);
+            CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(e));
         }
     }
 

@@ -40,6 +40,7 @@ public class WebViewAwarePopup : Popup
     private IDisposable _parentClosedSubscription;
     private Point _clickDownPoint;
     private Point _clickUpPoint;
+    private int _pressCount;
 
     public Point ClickDownPoint { set => SetAndRaise(ClickDownPointProperty, ref _clickDownPoint, value); get => _clickDownPoint; }
     public Point ClickUpPoint { set => SetAndRaise(ClickUpPointProperty, ref _clickUpPoint, value); get => _clickUpPoint; }
@@ -50,12 +51,14 @@ public class WebViewAwarePopup : Popup
         // popup does not close it.
         SetValue(Popup.IsLightDismissEnabledProperty, false);
 
-        // Light dismiss comes back after one second even if no mouse-up ever arrives. If another
-        // press happens within that second, an earlier timer can turn it back on early.
+        // Light dismiss comes back after one second even if no mouse-up ever arrives. Only the
+        // timer of the latest press does so, so an earlier one cannot end a later press early.
+        var press = ++_pressCount;
         Dispatcher.UIThread.Post(async () =>
         {
             await Task.Delay(TimeSpan.FromSeconds(1));
-            SetValue(Popup.IsLightDismissEnabledProperty, true);
+            if (press == _pressCount)
+                SetValue(Popup.IsLightDismissEnabledProperty, true);
         }, DispatcherPriority.Background);
     }
     public void OnMouseUp(Point p)

@@ -45,6 +45,16 @@ public class MainBrownerTests
     }
 
     [AvaloniaFact]
+    public async Task FailedInitialization_StillShowsTheTab_WithoutTheEngine()
+    {
+        // Here the engine's host window can't be made, as where the runtime is missing.
+        var vm = await WithTabs(1);
+        await vm.TabPages[0].WebView.InitializeWebView2();
+        Assert.True(vm.TabPages[0].IsVisible);
+        Assert.Null(vm.TabPages[0].WebView.CoreWebView2);
+    }
+
+    [AvaloniaFact]
     public async Task TabMoves_WrapAtBothEnds()
     {
         var vm = await WithTabs(3);

@@ -96,13 +96,14 @@ namespace VELMENIX.WebView2.ViewModels
         {
             // The user data folder sits beside the executable, named after it with ".WebView2"
             // appended.
-            var userFolder = $"{Process.GetCurrentProcess().MainModule.FileName}.WebView2";
+            using var process = Process.GetCurrentProcess();
+            var userFolder = $"{process.MainModule.FileName}.WebView2";
             if (!Directory.Exists(userFolder))
             {
                 Directory.CreateDirectory(userFolder);
             };
 
-            var path = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+            var path = Path.GetDirectoryName(process.MainModule.FileName);
             var extPath = Path.Combine(path, "Extensions");
 
             var webView = _parentWebView2 == null ? new WebView2() : new WebView2(_parentWebView2.Environment);
@@ -142,21 +143,25 @@ namespace VELMENIX.WebView2.ViewModels
 
             webView.CoreWebView2InitializationCompleted += async delegate (object? s, CoreWebView2InitializationCompletedEventArgs e)
             {
-				// The first tab whose WebView2 finishes initializing becomes the parent. Tabs
+				// The first tab whose WebView2 initializes successfully becomes the parent. Tabs
 				// created after that share its Environment and have extensions turned off, so
 				// extensions load only in tabs created before any tab has initialized.
-				if (_parentWebView2 == null)
+				if (_parentWebView2 == null && e.IsSuccess)
 				{
                     _parentWebView2 = webView;
 				}
-				webView.CoreWebView2.Settings.AreDevToolsEnabled = false;
-                webView.CoreWebView2.Settings.IsStatusBarEnabled = false;
+				// A failed initialization leaves CoreWebView2 null, so the settings need success.
+				if (e.IsSuccess)
+				{
+					webView.CoreWebView2.Settings.AreDevToolsEnabled = false;
+					webView.CoreWebView2.Settings.IsStatusBarEnabled = false;
 
-                webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = true;
-                webView.CoreWebView2.Settings.IsPasswordAutosaveEnabled = false;
-                webView.CoreWebView2.Settings.IsGeneralAutofillEnabled = false;
-                // The tab is shown even when initialization failed. Only the event hooks depend on
-                // success.
+					webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = true;
+					webView.CoreWebView2.Settings.IsPasswordAutosaveEnabled = false;
+					webView.CoreWebView2.Settings.IsGeneralAutofillEnabled = false;
+				}
+                // The tab is shown even when initialization failed. Only the settings and the event
+                // hooks depend on success.
                 tabPage.IsVisible = true;
                 if (e.IsSuccess)
                 {
@@ -176,7 +181,8 @@ namespace VELMENIX.WebView2.ViewModels
                         DownCpuMode = DownCpuMode,
                         Name = $"插件{index}", 
                         ExtensionPlug = ep, 
-                        Icon=new Bitmap(Path.Combine(ep.BasePath, ep.Manifest["icons"].First.Value<JProperty>().Value.ToString())),
+                        // A manifest may have no icons entry; the plugin then has no icon.
+                        Icon = ep.Manifest["icons"]?.First is JProperty icon ? new Bitmap(Path.Combine(ep.BasePath, icon.Value.ToString())) : null,
                         ParentView2=webView,
                         MainBrownerView =this
                     };

@@ -45,7 +45,7 @@ namespace VELMENIX.WebView2.ViewModels
                     Source = $"https://{ExtensionPlug.Id}/{popup}"
                 };
                 webView.CoreWebView2InitializationCompleted += (s, e) =>
-                    webView.CoreWebView2.SetVirtualHostNameToFolderMapping(ExtensionPlug.Id, ExtensionPlug.BasePath, CoreWebView2HostResourceAccessKind.Allow);
+                    webView.CoreWebView2?.SetVirtualHostNameToFolderMapping(ExtensionPlug.Id, ExtensionPlug.BasePath, CoreWebView2HostResourceAccessKind.Allow);
                 WebView = webView;
             }
             IsPopupOpen = !IsPopupOpen;
