@@ -90,7 +90,7 @@ namespace VELMENIX.WebBrowner.ViewModels
             }
             catch (Exception ex)
             {
-
+                Console.WriteLine("Failed to add the tab: " + ex.Message);
             }
         }
         [RelayCommand]
@@ -98,9 +98,14 @@ namespace VELMENIX.WebBrowner.ViewModels
         {
             if (Tabs.Contains(tabPage))
             {
+                var index = Tabs.IndexOf(tabPage);
                 Tabs.Remove(tabPage);
                 // Tabs not in the collection are neither removed nor disposed.
                 tabPage.Dispose();
+                // A closed selected tab gives way to the tab that slides into its place, or to the
+                // new last tab.
+                if (tabPage == SelectedTab && Tabs.Count > 0)
+                    SelectedTab = Tabs[Math.Min(index, Tabs.Count - 1)];
             }
         }
         [RelayCommand]

@@ -91,6 +91,9 @@ public class AfterLoginTests
 
         viewModel.RemoveTab(tabs[1]);
         Assert.Empty(tabs[1].Browner.TabPages);
+        viewModel.RemoveTab(tabs[2]);
+        Assert.Same(tabs[0], viewModel.SelectedTab);
+        Assert.True(tabs[0].IsVisible);
         viewModel.RemoveAllTab();
         Assert.Empty(viewModel.Tabs);
         Assert.Empty(tabs[0].Browner.TabPages);
