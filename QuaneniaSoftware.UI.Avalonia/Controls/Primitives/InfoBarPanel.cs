@@ -42,68 +42,63 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         {
             InfoBarPanel.HorizontalSpacingProperty = AvaloniaProperty.Register<InfoBarPanel, double>("HorizontalSpacing", 10.0, false, BindingMode.OneWay, null, null);
             InfoBarPanel.VerticalSpacingProperty = AvaloniaProperty.Register<InfoBarPanel, double>("VerticalSpacing", 10.0, false, BindingMode.OneWay, null, null);
-            AvaloniaProperty[] affectsMeasure = new AvaloniaProperty[2]
-            {
-        InfoBarPanel.HorizontalSpacingProperty,
-        InfoBarPanel.VerticalSpacingProperty
-            };
-            Layoutable.AffectsMeasure<InfoBarPanel>(affectsMeasure);
+            Layoutable.AffectsMeasure<InfoBarPanel>(InfoBarPanel.HorizontalSpacingProperty, InfoBarPanel.VerticalSpacingProperty);
         }
 
         /// <summary>
-        /// Inline arrange centres the icon, close button and text items on one row of height d1.
+        /// Inline arrange centres the icon, close button and text items on one row of height rowHeight.
         /// Content goes below, between the icon and close columns.
         /// </summary>
         private Size ArrangeInline(Size finalSize)
         {
-            List<Control> controls = new List<Control>(new Control[3]
+            List<Control> controls = new List<Control>(new Control[]
             {
         this.titleElement,
         this.messageElement,
         this.actionPresenter
             });
-            double d1 = Math.Max(this.maxHeaderHeight, controls.Concat(new Control[2]
+            double rowHeight = Math.Max(this.maxHeaderHeight, controls.Concat(new Control[]
             {
         this.iconPresenter,
         this.closeButton
             }).Select(x => x != null ? x.DesiredSize.Height : 0.0).Max());
             Control lastControl = controls.LastOrDefault(x => x != null);
-            Size desiredSize1 = this.iconPresenter != null ? this.iconPresenter.DesiredSize : new Size();
-            double x1 = 0.0;
-            if (desiredSize1.Width > 0.0)
+            Size iconSize = this.iconPresenter != null ? this.iconPresenter.DesiredSize : new Size();
+            double textLeft = 0.0;
+            if (iconSize.Width > 0.0)
             {
-                double y = (d1 - desiredSize1.Height) / 2.0;
-                this.iconPresenter.Arrange(new Rect(0.0, y, desiredSize1.Width, desiredSize1.Height));
-                x1 += desiredSize1.Width + this.padding.Left;
+                double y = (rowHeight - iconSize.Height) / 2.0;
+                this.iconPresenter.Arrange(new Rect(0.0, y, iconSize.Width, iconSize.Height));
+                textLeft += iconSize.Width + this.padding.Left;
             }
-            Size size = this.closeButton != null ? this.closeButton.DesiredSize : new Size();
-            double x2 = finalSize.Width;
-            if (size.Width > 0.0)
+            Size closeButtonSize = this.closeButton != null ? this.closeButton.DesiredSize : new Size();
+            double textRight = finalSize.Width;
+            if (closeButtonSize.Width > 0.0)
             {
-                double num = finalSize.Width - size.Width - this.closeButtonRightOffset;
-                double y = (d1 - size.Height) / 2.0;
-                this.closeButton.Arrange(new Rect(num, y, size.Width, size.Height));
-                x2 = num - this.padding.Right;
+                double closeButtonX = finalSize.Width - closeButtonSize.Width - this.closeButtonRightOffset;
+                double y = (rowHeight - closeButtonSize.Height) / 2.0;
+                this.closeButton.Arrange(new Rect(closeButtonX, y, closeButtonSize.Width, closeButtonSize.Height));
+                textRight = closeButtonX - this.padding.Right;
             }
-            double currentX = x1;
-            foreach (Control control3 in controls)
+            double currentX = textLeft;
+            foreach (Control control in controls)
             {
-                if (control3 != null)
+                if (control != null)
                 {
-                    Size desiredSize3 = control3.DesiredSize;
-                    double y = (d1 - desiredSize3.Height) / 2.0;
-                    bool flag = control3 == lastControl;
+                    Size desiredSize = control.DesiredSize;
+                    double y = (rowHeight - desiredSize.Height) / 2.0;
+                    bool isLast = control == lastControl;
                     // The last text item stretches to the close button column, so an action is
                     // pushed against it.
-                    double width = flag ? x2 - currentX : desiredSize3.Width;
-                    control3.Arrange(new Rect(currentX, y, width, desiredSize3.Height));
-                    currentX += width + (flag ? 0.0 : this.HorizontalSpacing);
+                    double width = isLast ? textRight - currentX : desiredSize.Width;
+                    control.Arrange(new Rect(currentX, y, width, desiredSize.Height));
+                    currentX += width + (isLast ? 0.0 : this.HorizontalSpacing);
                 }
             }
             if (this.contentPresenter != null)
             {
-                double width = Math.Max(0.0, x2 - x1);
-                this.contentPresenter.Arrange(new Rect(x1, d1 + this.VerticalSpacing, width, this.contentPresenter.DesiredSize.Height));
+                double width = Math.Max(0.0, textRight - textLeft);
+                this.contentPresenter.Arrange(new Rect(textLeft, rowHeight + this.VerticalSpacing, width, this.contentPresenter.DesiredSize.Height));
             }
             return finalSize;
         }
@@ -114,68 +109,54 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         /// </summary>
         private Size ArrangeWrapped(Size finalSize)
         {
-            List<Control> controls = new List<Control>(new Control[4]
+            List<Control> controls = new List<Control>(new Control[]
             {
-        (Control) this.titleElement,
-        (Control) this.messageElement,
-        (Control) this.actionPresenter,
+        this.titleElement,
+        this.messageElement,
+        this.actionPresenter,
         this.contentPresenter
             });
-            Control control = ((IEnumerable<Control>)controls).FirstOrDefault<Control>((Func<Control, bool>)(x => x != null));
-            double num1 = this.maxHeaderHeight;
-            Size desiredSize1 = this.iconPresenter != null ? ((Layoutable)this.iconPresenter).DesiredSize : new Size();
-            double x1 = finalSize.Width;
-            double num2;
-            if (desiredSize1.Width > 0.0)
+            Control firstControl = controls.FirstOrDefault(x => x != null);
+            double headerHeight = this.maxHeaderHeight;
+            Size iconSize = this.iconPresenter != null ? this.iconPresenter.DesiredSize : new Size();
+            double textRight = finalSize.Width;
+            double textLeft;
+            if (iconSize.Width > 0.0)
             {
-                double iconPresenterVerticalOffset = this.iconPresenterVerticalOffset;
-                Layoutable iconPresenter = (Layoutable)this.iconPresenter;
-                Rect rect1 = new Rect(0.0, iconPresenterVerticalOffset, desiredSize1.Width, desiredSize1.Height);
-                iconPresenter.Arrange(rect1);
-                num1 = Math.Max(num1, desiredSize1.Height + this.iconPresenterVerticalOffset);
-                num2 = 0.0 + desiredSize1.Width + (double)(((Thickness)this.padding).Left);
+                this.iconPresenter.Arrange(new Rect(0.0, this.iconPresenterVerticalOffset, iconSize.Width, iconSize.Height));
+                headerHeight = Math.Max(headerHeight, iconSize.Height + this.iconPresenterVerticalOffset);
+                textLeft = iconSize.Width + this.padding.Left;
             }
             else
-                num2 = 0.0;
-            double num4 = num2;
-            Size desiredSize2 = this.closeButton != null ? ((Layoutable)this.closeButton).DesiredSize : new Size();
-            if (desiredSize2.Width > 0.0)
+                textLeft = 0.0;
+            Size closeButtonSize = this.closeButton != null ? this.closeButton.DesiredSize : new Size();
+            if (closeButtonSize.Width > 0.0)
             {
-                double num3 = finalSize.Width - desiredSize2.Width - this.closeButtonRightOffset;
-                double closeButtonOffset = this.closeButtonOffset;
-                Layoutable closeButton = (Layoutable)this.closeButton;
-                Rect rect2 = new Rect(num3, closeButtonOffset, desiredSize2.Width, desiredSize2.Height);
-                closeButton.Arrange(rect2);
-                num1 = Math.Max(num1, desiredSize2.Height + this.closeButtonOffset);
-                x1 -= desiredSize2.Width + (double)(((Thickness)this.padding).Right) + this.closeButtonRightOffset;
+                double closeButtonX = finalSize.Width - closeButtonSize.Width - this.closeButtonRightOffset;
+                this.closeButton.Arrange(new Rect(closeButtonX, this.closeButtonOffset, closeButtonSize.Width, closeButtonSize.Height));
+                headerHeight = Math.Max(headerHeight, closeButtonSize.Height + this.closeButtonOffset);
+                textRight -= closeButtonSize.Width + this.padding.Right + this.closeButtonRightOffset;
             }
             // Clamped at zero, so a narrow bar never passes a negative width to Arrange.
-            double width = (double)Math.Max(0.0, x1 - num4);
-            if (control != null)
+            double width = Math.Max(0.0, textRight - textLeft);
+            if (firstControl != null)
             {
-                Size desiredSize3 = ((Layoutable)control).DesiredSize;
-                double x2 = num4;
+                Size desiredSize = firstControl.DesiredSize;
                 // Only title or message uses titleTopOffset here. An action or content item that
                 // comes first sits at the top.
-                double y = control != this.iconPresenter && control != this.closeButton ? (control != this.titleElement && control != this.messageElement ? 0.0 : this.titleTopOffset) : this.iconPresenterVerticalOffset;
-                Layoutable layoutable = (Layoutable)control;
-                double height2 = desiredSize3.Height;
-                Rect rect3 = new Rect(x2, y, width, height2);
-                layoutable.Arrange(rect3);
-                num1 = Math.Max(num1, desiredSize3.Height + y);
+                double y = firstControl != this.iconPresenter && firstControl != this.closeButton ? (firstControl != this.titleElement && firstControl != this.messageElement ? 0.0 : this.titleTopOffset) : this.iconPresenterVerticalOffset;
+                firstControl.Arrange(new Rect(textLeft, y, width, desiredSize.Height));
+                headerHeight = Math.Max(headerHeight, desiredSize.Height + y);
             }
             // The next item sits VerticalSpacing below the header row, as MeasureWrapped counts it.
-            double num5 = num1 + this.VerticalSpacing;
+            double currentY = headerHeight + this.VerticalSpacing;
             foreach (Control child in controls)
             {
-                if (child != null && child != control)
+                if (child != null && child != firstControl)
                 {
-                    Size desiredSize3 = ((Layoutable)child).DesiredSize;
-                    double x2 = num4;
-                    double num3 = num5;
-                    Rect rect3 = new Rect(x2, num3, width, desiredSize3.Height);
-                    ((Layoutable)child).Arrange(rect3);
-                    num5 += desiredSize3.Height + this.VerticalSpacing;
+                    Size desiredSize = child.DesiredSize;
+                    child.Arrange(new Rect(textLeft, currentY, width, desiredSize.Height));
+                    currentY += desiredSize.Height + this.VerticalSpacing;
                 }
             }
             return finalSize;
@@ -183,17 +164,17 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 
         private InfoBar GetInfoBar()
         {
-            return ((AvaloniaObject)this.TemplatedParent) is InfoBar templatedParent ? templatedParent : (InfoBar)null;
+            return this.TemplatedParent as InfoBar;
         }
 
         private List<Control> InitializeInternalControls()
         {
-            this.iconPresenter = (Control)null;
-            this.closeButton = (Control)null;
-            this.titleElement = (Control)null;
-            this.messageElement = (Control)null;
-            this.actionPresenter = (Control)null;
-            this.contentPresenter = (Control)null;
+            this.iconPresenter = null;
+            this.closeButton = null;
+            this.titleElement = null;
+            this.messageElement = null;
+            this.actionPresenter = null;
+            this.contentPresenter = null;
             // Only visible children are matched, by template part name. Any unnamed or unknown
             // child is never measured or arranged by this panel.
             foreach (Control child in this.Children.Where(x => x.IsVisible))
@@ -222,7 +203,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
             }
             // The list keeps a fixed order and drops missing parts. Every entry is non-null, so
             // callers can measure each one directly.
-            return ((IEnumerable<Control>)new Control[6]
+            return new Control[]
             {
         this.iconPresenter,
         this.closeButton,
@@ -230,7 +211,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         this.messageElement,
         this.actionPresenter,
         this.contentPresenter
-            }).Where<Control>((Func<Control, bool>)(x => x != null)).ToList<Control>();
+            }.Where(x => x != null).ToList();
         }
 
         /// <summary>
@@ -254,51 +235,49 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 
         private Size MeasureInline(Size availableSize)
         {
-            double num1 = 0.0;
+            double totalWidth = 0.0;
             double maxHeight = this.maxHeaderHeight;
-            Control[] controlArray = new Control[5]
+            Control[] headerControls = new Control[]
             {
         this.iconPresenter,
-        (Control) this.titleElement,
-        (Control) this.messageElement,
-        (Control) this.actionPresenter,
+        this.titleElement,
+        this.messageElement,
+        this.actionPresenter,
         this.closeButton
             };
-            foreach (Control control in controlArray)
+            foreach (Control control in headerControls)
             {
                 if (control != null)
                 {
-                    double width = ((Layoutable)control).DesiredSize.Width;
-                    double height = ((Layoutable)control).DesiredSize.Height;
-                    num1 += width;
-                    maxHeight = Math.Max(maxHeight, height);
+                    totalWidth += control.DesiredSize.Width;
+                    maxHeight = Math.Max(maxHeight, control.DesiredSize.Height);
                 }
             }
             // The content width left under the header excludes the icon and close button columns.
-            double width1 = availableSize.Width;
+            double contentWidth = availableSize.Width;
             if (this.iconPresenter != null)
             {
                 // Icon and close button are separated from the text by the parent's left and right
                 // padding, not by HorizontalSpacing.
-                num1 += (double)(((Thickness)this.padding).Left);
-                width1 -= ((Layoutable)this.iconPresenter).DesiredSize.Width + (double)(((Thickness)this.padding).Left);
+                totalWidth += this.padding.Left;
+                contentWidth -= this.iconPresenter.DesiredSize.Width + this.padding.Left;
             }
             if (this.closeButton != null)
             {
-                num1 += (double)(((Thickness)this.padding).Right) + this.closeButtonRightOffset;
-                width1 -= ((Layoutable)this.closeButton).DesiredSize.Width + (double)(((Thickness)this.padding).Right) + this.closeButtonRightOffset;
+                totalWidth += this.padding.Right + this.closeButtonRightOffset;
+                contentWidth -= this.closeButton.DesiredSize.Width + this.padding.Right + this.closeButtonRightOffset;
             }
             // Spacing is added only between text-row items, so the gap count is their number minus
             // one, clamped at zero. Three items add two gaps.
-            int num2 = controlArray.Where<Control>((Func<Control, bool>)(c => c != null && c != this.iconPresenter && c != this.closeButton)).Count<Control>() - 1;
-            double num3 = num1 + (double)Math.Max(0, num2) * this.HorizontalSpacing;
+            int gapCount = headerControls.Count(c => c != null && c != this.iconPresenter && c != this.closeButton) - 1;
+            double desiredWidth = totalWidth + Math.Max(0, gapCount) * this.HorizontalSpacing;
             if (this.contentPresenter != null)
             {
-                ((Layoutable)this.contentPresenter).Measure(new Size(width1, double.PositiveInfinity));
+                this.contentPresenter.Measure(new Size(contentWidth, double.PositiveInfinity));
                 // ArrangeInline places the content VerticalSpacing below the header row.
-                maxHeight += this.VerticalSpacing + ((Layoutable)this.contentPresenter).DesiredSize.Height;
+                maxHeight += this.VerticalSpacing + this.contentPresenter.DesiredSize.Height;
             }
-            return new Size(num3, maxHeight);
+            return new Size(desiredWidth, maxHeight);
         }
 
         /// <summary>
@@ -307,66 +286,56 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         /// </summary>
         private Size MeasureWrapped(Size availableSize)
         {
-            Control[] controlArray1 = new Control[4]
+            Control[] controls = new Control[]
       {
-        (Control) this.titleElement,
-        (Control) this.messageElement,
-        (Control) this.actionPresenter,
+        this.titleElement,
+        this.messageElement,
+        this.actionPresenter,
         this.contentPresenter
       };
-            Control control1 = ((IEnumerable<Control>)controlArray1).FirstOrDefault<Control>((Func<Control, bool>)(x => x != null));
-            Control[] controlArray2 = new Control[3]
+            Control firstControl = controls.FirstOrDefault(x => x != null);
+            Control[] headerControls = new Control[]
             {
-        (Control) this.iconPresenter,
-        control1,
-        (Control) this.closeButton
+        this.iconPresenter,
+        firstControl,
+        this.closeButton
             };
             double iconWidth = this.iconPresenter != null ? this.iconPresenter.DesiredSize.Width + this.padding.Left : 0.0;
             double closeButtonWidth = this.closeButton != null ? this.closeButton.DesiredSize.Width + this.padding.Right + this.closeButtonRightOffset : 0.0;
             // This width can go negative when the icon and close button exceed the available
             // width.
-            double num1 = availableSize.Width - iconWidth - closeButtonWidth;
-            foreach (Control control2 in controlArray1)
+            double textWidth = availableSize.Width - iconWidth - closeButtonWidth;
+            foreach (Control control in controls)
             {
-                if (control2 != null)
-                    ((Layoutable)control2).Measure(new Size(num1, double.PositiveInfinity));
+                if (control != null)
+                    control.Measure(new Size(textWidth, double.PositiveInfinity));
             }
-            double num2 = this.maxHeaderHeight;
-            foreach (Control control2 in controlArray2)
+            double headerHeight = this.maxHeaderHeight;
+            foreach (Control control in headerControls)
             {
-                if (control2 != null)
+                if (control != null)
                 {
-                    double num3 = 0.0;
-                    if (control2 == this.iconPresenter)
-                        num3 = this.iconPresenterVerticalOffset;
-                    else if (control2 == this.closeButton)
-                        num3 = this.closeButtonOffset;
-                    else if (control2 == this.titleElement || control2 == this.messageElement)
-                        num3 = this.titleTopOffset;
-                    double num4 = num2;
-                    double num5 = ((Layoutable)control2).DesiredSize.Height;
-                    double num6 = num5 + num3;
-                    num2 = Math.Max(num4, num6);
+                    double topOffset = 0.0;
+                    if (control == this.iconPresenter)
+                        topOffset = this.iconPresenterVerticalOffset;
+                    else if (control == this.closeButton)
+                        topOffset = this.closeButtonOffset;
+                    else if (control == this.titleElement || control == this.messageElement)
+                        topOffset = this.titleTopOffset;
+                    headerHeight = Math.Max(headerHeight, control.DesiredSize.Height + topOffset);
                 }
             }
             // This sums the height of each stacked item below the header, with VerticalSpacing
             // before each one.
-            double num7 = 0.0;
-            foreach (Control control2 in controlArray1)
+            double stackedHeight = 0.0;
+            foreach (Control control in controls)
             {
-                if (control2 != null && control2 != control1)
-                {
-                    double num3 = num7;
-                    double verticalSpacing = this.VerticalSpacing;
-                    double height = ((Layoutable)control2).DesiredSize.Height;
-                    double num4 = verticalSpacing + height;
-                    num7 = num3 + num4;
-                }
+                if (control != null && control != firstControl)
+                    stackedHeight += this.VerticalSpacing + control.DesiredSize.Height;
             }
-            double num8 = num2 + num7;
             // The desired width is the available width itself. With an unbounded width, it is
             // infinite.
-            return new Size(iconWidth + num1 + closeButtonWidth, num8);
+            return new Size(iconWidth + textWidth + closeButtonWidth, headerHeight + stackedHeight);
         }
 
         /// <summary>
@@ -408,7 +377,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
             // Header height is the tallest of icon, close button and unwrapped text, rounded away
             // from zero so the centring offsets below start from a whole number. For example,
             // heights 16, 32 and 19.4 give 32.
-            this.maxHeaderHeight = DoubleExtensions.Round(new double[3] { iconHeight, closeButtonHeight, this.textHeight }.Max(), RoundMode.Away);
+            this.maxHeaderHeight = DoubleExtensions.Round(new double[] { iconHeight, closeButtonHeight, this.textHeight }.Max(), RoundMode.Away);
             // Each offset centres its element within the header row. A 20-high text in a 32-high
             // header sits 6 down.
             this.titleTopOffset = (this.maxHeaderHeight - this.textHeight) / 2.0;
@@ -437,8 +406,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         /// <value>The amount of horizontal space that exists between the title, message, and action within the panel.</value>
         public double HorizontalSpacing
         {
-            get => this.GetValue<double>(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.InfoBarPanel.HorizontalSpacingProperty);
-            set => this.SetValue<double>(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.InfoBarPanel.HorizontalSpacingProperty, value, BindingPriority.LocalValue);
+            get => this.GetValue(InfoBarPanel.HorizontalSpacingProperty);
+            set => this.SetValue(InfoBarPanel.HorizontalSpacingProperty, value, BindingPriority.LocalValue);
         }
 
         /// <summary>
@@ -447,8 +416,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         /// <value>The amount of vertical space that exists between the content and action within the panel.</value>
         public double VerticalSpacing
         {
-            get => this.GetValue<double>(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.InfoBarPanel.VerticalSpacingProperty);
-            set => this.SetValue<double>(QuaneniaSoftware.UI.Avalonia.Controls.Primitives.InfoBarPanel.VerticalSpacingProperty, value, BindingPriority.LocalValue);
+            get => this.GetValue(InfoBarPanel.VerticalSpacingProperty);
+            set => this.SetValue(InfoBarPanel.VerticalSpacingProperty, value, BindingPriority.LocalValue);
         }
     }
 }
