@@ -224,7 +224,7 @@ public class MultiColumnPanel : Panel
 	/// </summary>
 	public bool CanRemoveEmptyColumns
 	{
-		get => GetValue<bool>(CanRemoveEmptyColumnsProperty);
+		get => GetValue(CanRemoveEmptyColumnsProperty);
 		set => SetValue(CanRemoveEmptyColumnsProperty, value);
 	}
 
@@ -234,7 +234,7 @@ public class MultiColumnPanel : Panel
 	/// <value>The horizontal spacing between columns. The default is 0.</value>
 	public double HorizontalSpacing
 	{
-		get => GetValue<double>(HorizontalSpacingProperty);
+		get => GetValue(HorizontalSpacingProperty);
 		set => SetValue(HorizontalSpacingProperty, value);
 	}
 
@@ -244,7 +244,7 @@ public class MultiColumnPanel : Panel
 	/// <value>The minimum width of each column. The default is 0.</value>
 	public double MinColumnWidth
 	{
-		get => GetValue<double>(MinColumnWidthProperty);
+		get => GetValue(MinColumnWidthProperty);
 		set => SetValue(MinColumnWidthProperty, value);
 	}
 
@@ -254,7 +254,7 @@ public class MultiColumnPanel : Panel
 	/// <value>The maximum number of columns. The default is 2.</value>
 	public int MaxColumnCount
 	{
-		get => GetValue<int>(MaxColumnCountProperty);
+		get => GetValue(MaxColumnCountProperty);
 		set => SetValue(MaxColumnCountProperty, value);
 	}
 
@@ -293,7 +293,7 @@ public class MultiColumnPanel : Panel
 	/// <value>The vertical spacing between rows. The default is 0.</value>
 	public double VerticalSpacing
 	{
-		get => GetValue<double>(VerticalSpacingProperty);
+		get => GetValue(VerticalSpacingProperty);
 		set => SetValue(VerticalSpacingProperty, value);
 	}
 }
