@@ -52,26 +52,26 @@ public class SettingsCard : Button {
 
   /// <summary>Identifies the <see cref="IsActionIconVisibleProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<bool?> IsActionIconVisibleProperty = AvaloniaProperty.Register<SettingsCard, bool?>(nameof(IsActionIconVisible),
-    coerce: (c, e) => e ?? (c is SettingsCard card ? HasValue(card.ActionIcon) : e));
+    coerce: (obj, value) => value ?? (obj is SettingsCard card ? HasValue(card.ActionIcon) : value));
 
   /// <summary>Identifies the <see cref="IsClickEnabledProperty" /> StyledProperty.</summary>
-  public static readonly StyledProperty<bool> IsClickEnabledProperty = AvaloniaProperty.Register<SettingsCard, bool>(nameof(IsClickEnabled), coerce: (c, e) => (c is SettingsCard card && card.Command is not null) || e);
+  public static readonly StyledProperty<bool> IsClickEnabledProperty = AvaloniaProperty.Register<SettingsCard, bool>(nameof(IsClickEnabled), coerce: (obj, value) => (obj is SettingsCard card && card.Command is not null) || value);
 
   /// <summary>Identifies the <see cref="IsDescriptionVisibleProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<bool?> IsDescriptionVisibleProperty = AvaloniaProperty.Register<SettingsCard, bool?>(nameof(IsDescriptionVisible),
-    coerce: (c, e) => e ?? (c is SettingsCard card ? HasValue(card.Description) : e));
+    coerce: (obj, value) => value ?? (obj is SettingsCard card ? HasValue(card.Description) : value));
 
   /// <summary>Identifies the <see cref="IsHeaderIconVisibleProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<bool?> IsHeaderIconVisibleProperty = AvaloniaProperty.Register<SettingsCard, bool?>(nameof(IsHeaderIconVisible),
-    coerce: (c, e) => e ?? (c is SettingsCard card ? HasValue(card.HeaderIcon) : e));
+    coerce: (obj, value) => value ?? (obj is SettingsCard card ? HasValue(card.HeaderIcon) : value));
 
   /// <summary>Identifies the <see cref="IsHeaderVisibleProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<bool?> IsHeaderVisibleProperty = AvaloniaProperty.Register<SettingsCard, bool?>(nameof(IsHeaderVisible),
-    coerce: (c, e) => e ?? (c is SettingsCard card ? HasValue(card.Header) : e));
+    coerce: (obj, value) => value ?? (obj is SettingsCard card ? HasValue(card.Header) : value));
 
   /// <summary>Identifies the <see cref="IsWrappedProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<bool?> IsWrappedProperty = AvaloniaProperty.Register<SettingsCard, bool?>(nameof(IsWrapped), defaultBindingMode: BindingMode.TwoWay,
-    coerce: (c, e) => e ?? (c is SettingsCard card ? card.Bounds.Width <= card.WrapThreshold : e));
+    coerce: (obj, value) => value ?? (obj is SettingsCard card ? card.Bounds.Width <= card.WrapThreshold : value));
 
   /// <summary>Identifies the <see cref="WrapThresholdProperty" /> StyledProperty.</summary>
   public static readonly StyledProperty<double> WrapThresholdProperty = AvaloniaProperty.Register<SettingsCard, double>(nameof(WrapThreshold), 470d);

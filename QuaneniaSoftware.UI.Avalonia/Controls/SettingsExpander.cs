@@ -39,23 +39,23 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             // Each visibility property is coerced again when its source value changes. Without
             // this, an automatic visibility would keep the result computed from the old value.
             DescriptionProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => { control.CoerceValue(IsDescriptionVisibleProperty); });
+                (control, _) => { control.CoerceValue(IsDescriptionVisibleProperty); });
             HeaderIconProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => { control.CoerceValue(IsHeaderIconVisibleProperty); });
+                (control, _) => { control.CoerceValue(IsHeaderIconVisibleProperty); });
             HeaderProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => control.CoerceValue(IsHeaderVisibleProperty));
+                (control, _) => control.CoerceValue(IsHeaderVisibleProperty));
             ItemsFooterProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => control.CoerceValue(IsItemsFooterVisibleProperty));
+                (control, _) => control.CoerceValue(IsItemsFooterVisibleProperty));
             ItemsHeaderProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => { control.CoerceValue(IsItemsHeaderVisibleProperty); });
+                (control, _) => { control.CoerceValue(IsItemsHeaderVisibleProperty); });
             // Pseudo-classes are derived values. They are updated whenever either source property
             // changes, so styles keyed on :expanded or :wrapped stay in step.
-            IsExpandedProperty.Changed.AddClassHandler<SettingsExpander>((control, c) => control.UpdatePseudoClasses());
-            IsWrappedProperty.Changed.AddClassHandler<SettingsExpander>((control, c) => control.UpdatePseudoClasses());
+            IsExpandedProperty.Changed.AddClassHandler<SettingsExpander>((control, _) => control.UpdatePseudoClasses());
+            IsWrappedProperty.Changed.AddClassHandler<SettingsExpander>((control, _) => control.UpdatePseudoClasses());
             // Changing the threshold must coerce IsWrapped again at once, because the width alone
             // would not trigger a new check until the next size change.
             WrapThresholdProperty.Changed.AddClassHandler<SettingsExpander>(
-                (control, c) => { control.CoerceValue(IsWrappedProperty); });
+                (control, _) => { control.CoerceValue(IsWrappedProperty); });
         }
         
         /// <summary>
@@ -123,9 +123,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         public static readonly StyledProperty<bool?> IsDescriptionVisibleProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsDescriptionVisible), null,
                 false, BindingMode.OneWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? IsValueDefined(control.Description, false)
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.IsExpanded" /> dependency property.
         /// </summary>
@@ -138,45 +138,45 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         public static readonly StyledProperty<bool?> IsHeaderIconVisibleProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsHeaderIconVisible), null,
                 false, BindingMode.OneWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? IsValueDefined(control.HeaderIcon, false)
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.IsHeaderVisible" /> dependency property.
         /// </summary>
         public static readonly StyledProperty<bool?> IsHeaderVisibleProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsHeaderVisible), null, false,
                 BindingMode.OneWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? IsValueDefined(control.Header, false)
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.IsItemsFooterVisible" /> dependency property.
         /// </summary>
         public static readonly StyledProperty<bool?> IsItemsFooterVisibleProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsItemsFooterVisible), null,
                 false, BindingMode.OneWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? IsValueDefined(control.ItemsFooter, false)
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.IsItemsHeaderVisible" /> dependency property.
         /// </summary>
         public static readonly StyledProperty<bool?> IsItemsHeaderVisibleProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsItemsHeaderVisible), null,
                 false, BindingMode.OneWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? IsValueDefined(control.ItemsHeader, false)
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.IsWrapped" /> dependency property.
         /// </summary>
         public static readonly StyledProperty<bool?> IsWrappedProperty =
             AvaloniaProperty.Register<SettingsExpander, bool?>(nameof(SettingsExpander.IsWrapped), null, false,
                 BindingMode.TwoWay,
-                coerce: (c, e) => c is SettingsExpander control && !e.HasValue
+                coerce: (obj, value) => obj is SettingsExpander control && !value.HasValue
                     ? control.Bounds.Width <= control.WrapThreshold
-                    : e);
+                    : value);
         /// <summary>
         /// Identifies the <see cref="SettingsExpander.ItemsFooter" /> dependency property.
         /// </summary>

@@ -152,69 +152,69 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 		/// <summary>
 		/// Checks if any value is not null.
 		/// </summary>
-		/// <param name="c">The control being checked.</param>
-		/// <param name="e">A value indicating whether a control object is visible.</param>
+		/// <param name="obj">The control being checked.</param>
+		/// <param name="value">A value indicating whether a control object is visible.</param>
 		private static bool? IsDescriptionVisibleCoerceCallback(
-			AvaloniaObject c,
-			bool? e)
+			AvaloniaObject obj,
+			bool? value)
 		{
 			// A null request means "automatic", so visibility follows whether Description has
 			// content; an explicit true or false is kept as set, even when Description is null.
-			if ((c is SettingsGroup settingsGroup) && !e.HasValue)
+			if ((obj is SettingsGroup settingsGroup) && !value.HasValue)
 				return NotNull(settingsGroup.Description);
 
-			return e;
+			return value;
 		}
 
 		/// <summary>
 		/// Checks if any value is not null.
 		/// </summary>
-		/// <param name="c">The control being checked.</param>
-		/// <param name="e">A value indicating whether a control object is visible.</param>
+		/// <param name="obj">The control being checked.</param>
+		/// <param name="value">A value indicating whether a control object is visible.</param>
 		private static bool? IsHeaderVisibleCoerceCallback(
-			AvaloniaObject c,
-			bool? e)
+			AvaloniaObject obj,
+			bool? value)
 		{
 			// Same rule as the description: null IsHeaderVisible shows the header only when Header
 			// is non-null, while an explicit value overrides that.
-			if ((c is SettingsGroup settingsGroup) && !e.HasValue)
+			if ((obj is SettingsGroup settingsGroup) && !value.HasValue)
 				return NotNull(settingsGroup.Header);
 
-			return e;
+			return value;
 		}
 
 		/// <summary>
 		/// Checks if any value is not null.
 		/// </summary>
-		/// <param name="c">The control being checked.</param>
-		/// <param name="e">A value indicating whether a control object is visible.</param>
+		/// <param name="obj">The control being checked.</param>
+		/// <param name="value">A value indicating whether a control object is visible.</param>
 		private static bool? IsItemsFooterVisibleCoerceCallback(
-			AvaloniaObject c,
-			bool? e)
+			AvaloniaObject obj,
+			bool? value)
 		{
 			// Null IsItemsFooterVisible resolves to whether ItemsFooter is non-null; an explicit
 			// true or false is returned unchanged.
-			if ((c is SettingsGroup settingsGroup) && !e.HasValue)
+			if ((obj is SettingsGroup settingsGroup) && !value.HasValue)
 				return NotNull(settingsGroup.ItemsFooter);
 
-			return e;
+			return value;
 		}
 
 		/// <summary>
 		/// Checks if any value is not null.
 		/// </summary>
-		/// <param name="c">The control being checked.</param>
-		/// <param name="e">A value indicating whether a control object is visible.</param>
+		/// <param name="obj">The control being checked.</param>
+		/// <param name="value">A value indicating whether a control object is visible.</param>
 		private static bool? IsItemsHeaderVisibleCoerceCallback(
-			AvaloniaObject c,
-			bool? e)
+			AvaloniaObject obj,
+			bool? value)
 		{
 			// Null IsItemsHeaderVisible resolves to whether ItemsHeader is non-null; an explicit
 			// true or false is returned unchanged.
-			if ((c is SettingsGroup settingsGroup) && !e.HasValue)
+			if ((obj is SettingsGroup settingsGroup) && !value.HasValue)
 				return NotNull(settingsGroup.ItemsHeader);
 
-			return e;
+			return value;
 		}
 
 		/// <summary>
