@@ -34,16 +34,16 @@ public class BadgeService
   /// </summary>
   static BadgeService()
   {
-    BadgeService.BadgeProperty = AvaloniaProperty.RegisterAttached<Visual, Badge>(nameof (Badge), typeof (BadgeService), (Badge) null, false, BindingMode.OneWay, (Func<Badge, bool>) null, (Func<AvaloniaObject, Badge, Badge>) null);
-    BadgeService.HorizontalAlignmentProperty = AvaloniaProperty.RegisterAttached<Visual, AdornmentHorizontalAlignment>("HorizontalAlignment", typeof (BadgeService), AdornmentHorizontalAlignment.CenterOnTargetRight, false, BindingMode.OneWay, (Func<AdornmentHorizontalAlignment, bool>) null, (Func<AvaloniaObject, AdornmentHorizontalAlignment, AdornmentHorizontalAlignment>) null);
-    BadgeService.HorizontalOffsetProperty = AvaloniaProperty.RegisterAttached<Visual, double>("HorizontalOffset", typeof (BadgeService), 0.0, false, BindingMode.OneWay, (Func<double, bool>) null, (Func<AvaloniaObject, double, double>) null);
-    BadgeService.VerticalAlignmentProperty = AvaloniaProperty.RegisterAttached<Visual, AdornmentVerticalAlignment>("VerticalAlignment", typeof (BadgeService), AdornmentVerticalAlignment.CenterOnTargetTop, false, BindingMode.OneWay, (Func<AdornmentVerticalAlignment, bool>) null, (Func<AvaloniaObject, AdornmentVerticalAlignment, AdornmentVerticalAlignment>) null);
-    BadgeService.VerticalOffsetProperty = AvaloniaProperty.RegisterAttached<Visual, double>("VerticalOffset", typeof (BadgeService), 0.0, false, BindingMode.OneWay, (Func<double, bool>) null, (Func<AvaloniaObject, double, double>) null);
-    global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<Visual>((IObservable<AvaloniaPropertyChangedEventArgs>) ((AvaloniaProperty<Badge>) BadgeService.BadgeProperty).Changed, new Action<Visual, AvaloniaPropertyChangedEventArgs>(BadgeService.OnBadgePropertyChanged));
-    global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<Visual>((IObservable<AvaloniaPropertyChangedEventArgs>) ((AvaloniaProperty<AdornmentHorizontalAlignment>) BadgeService.HorizontalAlignmentProperty).Changed, new Action<Visual, AvaloniaPropertyChangedEventArgs>(BadgeService.OnBadgeAdornmentPropertyChanged));
-    global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<Visual>((IObservable<AvaloniaPropertyChangedEventArgs>) ((AvaloniaProperty<double>) BadgeService.HorizontalOffsetProperty).Changed, new Action<Visual, AvaloniaPropertyChangedEventArgs>(BadgeService.OnBadgeAdornmentPropertyChanged));
-    global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<Visual>((IObservable<AvaloniaPropertyChangedEventArgs>) ((AvaloniaProperty<AdornmentVerticalAlignment>) BadgeService.VerticalAlignmentProperty).Changed, new Action<Visual, AvaloniaPropertyChangedEventArgs>(BadgeService.OnBadgeAdornmentPropertyChanged));
-    global::Avalonia.AvaloniaObjectExtensions.AddClassHandler<Visual>((IObservable<AvaloniaPropertyChangedEventArgs>) ((AvaloniaProperty<double>) BadgeService.VerticalOffsetProperty).Changed, new Action<Visual, AvaloniaPropertyChangedEventArgs>(BadgeService.OnBadgeAdornmentPropertyChanged));
+    BadgeService.BadgeProperty = AvaloniaProperty.RegisterAttached<Visual, Badge>(nameof(Badge), typeof(BadgeService));
+    BadgeService.HorizontalAlignmentProperty = AvaloniaProperty.RegisterAttached<Visual, AdornmentHorizontalAlignment>("HorizontalAlignment", typeof(BadgeService), AdornmentHorizontalAlignment.CenterOnTargetRight);
+    BadgeService.HorizontalOffsetProperty = AvaloniaProperty.RegisterAttached<Visual, double>("HorizontalOffset", typeof(BadgeService));
+    BadgeService.VerticalAlignmentProperty = AvaloniaProperty.RegisterAttached<Visual, AdornmentVerticalAlignment>("VerticalAlignment", typeof(BadgeService), AdornmentVerticalAlignment.CenterOnTargetTop);
+    BadgeService.VerticalOffsetProperty = AvaloniaProperty.RegisterAttached<Visual, double>("VerticalOffset", typeof(BadgeService));
+    BadgeService.BadgeProperty.Changed.AddClassHandler<Visual>(BadgeService.OnBadgePropertyChanged);
+    BadgeService.HorizontalAlignmentProperty.Changed.AddClassHandler<Visual>(BadgeService.OnBadgeAdornmentPropertyChanged);
+    BadgeService.HorizontalOffsetProperty.Changed.AddClassHandler<Visual>(BadgeService.OnBadgeAdornmentPropertyChanged);
+    BadgeService.VerticalAlignmentProperty.Changed.AddClassHandler<Visual>(BadgeService.OnBadgeAdornmentPropertyChanged);
+    BadgeService.VerticalOffsetProperty.Changed.AddClassHandler<Visual>(BadgeService.OnBadgeAdornmentPropertyChanged);
   }
 
   /// <summary>
@@ -70,9 +70,7 @@ public class BadgeService
   {
     if (!(sender is Visual visual))
       return;
-    (Badge Old, Badge New) oldAndNewValue = e.GetOldAndNewValue<Badge>();
-    Badge old = oldAndNewValue.Old;
-    Badge badge = oldAndNewValue.New;
+    (Badge old, Badge badge) = e.GetOldAndNewValue<Badge>();
     // A change from null to null needs no work; any other change takes the lock below.
     if (old == null && badge == null)
       return;
@@ -86,7 +84,7 @@ public class BadgeService
         // same visual are not equal keys. Cost grows with the number of badged visuals.
         foreach (KeyValuePair<WeakReference<Visual>, BadgeAdorner> keyValuePair in BadgeService.adorners)
         {
-          if (keyValuePair.Key.TryGetTarget(out Visual target) && target.Equals((object) visual))
+          if (keyValuePair.Key.TryGetTarget(out Visual target) && target.Equals(visual))
           {
             // Removing inside the foreach is only valid because the loop breaks at once;
             // continuing to enumerate after Remove would throw.
@@ -103,10 +101,9 @@ public class BadgeService
       // adorners.
       if (badge != null)
       {
-        BadgeAdorner badgeAdorner = new BadgeAdorner(badge, visual);
         // A new WeakReference is always a new key, so this indexer always adds; the removal above
         // is what keeps each visual to one entry.
-        BadgeService.adorners[new WeakReference<Visual>(visual)] = badgeAdorner;
+        BadgeService.adorners[new WeakReference<Visual>(visual)] = new BadgeAdorner(badge, visual);
       }
     }
   }
@@ -120,24 +117,24 @@ public class BadgeService
     {
       foreach (KeyValuePair<WeakReference<Visual>, BadgeAdorner> keyValuePair in BadgeService.adorners)
       {
-        if (keyValuePair.Key.TryGetTarget(out Visual target) && target.Equals((object) visual))
+        if (keyValuePair.Key.TryGetTarget(out Visual target) && target.Equals(visual))
         {
           adorner = keyValuePair.Value;
           return true;
         }
       }
-      adorner = (BadgeAdorner) null;
+      adorner = null;
       return false;
     }
   }
 
-  public static Badge GetBadge(AvaloniaObject obj) => obj.GetValue<Badge>(BadgeService.BadgeProperty);
+  public static Badge GetBadge(AvaloniaObject obj) => obj.GetValue(BadgeService.BadgeProperty);
 
   public static void SetBadge(AvaloniaObject obj, Badge value)
   {
     if (value == null)
     {
-      obj.SetValue<Badge>(BadgeService.BadgeProperty, value);
+      obj.SetValue(BadgeService.BadgeProperty, value);
     }
     else
     {
@@ -147,52 +144,52 @@ public class BadgeService
       bool isActive = value.IsActive;
       if (isActive)
         value.IsActive = false;
-      obj.SetValue<Badge>(BadgeService.BadgeProperty, value);
+      obj.SetValue(BadgeService.BadgeProperty, value);
       value.IsActive = isActive;
     }
   }
 
   public static AdornmentHorizontalAlignment GetHorizontalAlignment(AvaloniaObject obj)
   {
-    return obj.GetValue<AdornmentHorizontalAlignment>(BadgeService.HorizontalAlignmentProperty);
+    return obj.GetValue(BadgeService.HorizontalAlignmentProperty);
   }
 
   public static void SetHorizontalAlignment(
     AvaloniaObject obj,
     AdornmentHorizontalAlignment value)
   {
-    obj.SetValue<AdornmentHorizontalAlignment>(BadgeService.HorizontalAlignmentProperty, value);
+    obj.SetValue(BadgeService.HorizontalAlignmentProperty, value);
   }
 
   public static double GetHorizontalOffset(AvaloniaObject obj)
   {
-    return obj.GetValue<double>(BadgeService.HorizontalOffsetProperty);
+    return obj.GetValue(BadgeService.HorizontalOffsetProperty);
   }
 
   public static void SetHorizontalOffset(AvaloniaObject obj, double value)
   {
-    obj.SetValue<double>(BadgeService.HorizontalOffsetProperty, value);
+    obj.SetValue(BadgeService.HorizontalOffsetProperty, value);
   }
 
   public static AdornmentVerticalAlignment GetVerticalAlignment(AvaloniaObject obj)
   {
-    return obj.GetValue<AdornmentVerticalAlignment>(BadgeService.VerticalAlignmentProperty);
+    return obj.GetValue(BadgeService.VerticalAlignmentProperty);
   }
 
   public static void SetVerticalAlignment(
     AvaloniaObject obj,
     AdornmentVerticalAlignment value)
   {
-    obj.SetValue<AdornmentVerticalAlignment>(BadgeService.VerticalAlignmentProperty, value);
+    obj.SetValue(BadgeService.VerticalAlignmentProperty, value);
   }
 
   public static double GetVerticalOffset(AvaloniaObject obj)
   {
-    return obj.GetValue<double>(BadgeService.VerticalOffsetProperty);
+    return obj.GetValue(BadgeService.VerticalOffsetProperty);
   }
 
   public static void SetVerticalOffset(AvaloniaObject obj, double value)
   {
-    obj.SetValue<double>(BadgeService.VerticalOffsetProperty, value);
+    obj.SetValue(BadgeService.VerticalOffsetProperty, value);
   }
 }
