@@ -143,7 +143,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
     {
       // Bounds changes cover both moves and resizes of the target, each of which shifts the badge.
       if (e.Property == Visual.IsVisibleProperty)
-        this.badge.IsAdornedElementVisible = (bool)e.GetNewValue<bool>();
+        this.badge.IsAdornedElementVisible = e.GetNewValue<bool>();
       else if (e.Property == Visual.BoundsProperty)
         this.UpdatePosition();
     }
@@ -168,7 +168,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
         this.adornerLayer.Children.Remove(this);
 
         // Clear the adorned element
-        this.SetValue(AdornerLayer.AdornedElementProperty, (Visual)null);
+        this.SetValue(AdornerLayer.AdornedElementProperty, null);
       }
     }
 
@@ -177,7 +177,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
     /// </summary>
     internal void UpdatePosition()
     {
-      var badgeSize = ((Visual)this.badge).Bounds.Size;
+      var badgeSize = this.badge.Bounds.Size;
       var adornedSize = adorned.Bounds.Size;
 
       // Canvas placement assumes top-left anchoring; other alignments would shift the badge away
@@ -278,7 +278,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
 
       // The rectangle uses the computed left/top, which are local to the adorned element, so it is
       // compared against the element's own size rather than its offset Bounds.
-      var badgeRect = new Rect(left, top, ((Visual)badge).Bounds.Width, ((Visual)badge).Bounds.Height);
+      var badgeRect = new Rect(left, top, badge.Bounds.Width, badge.Bounds.Height);
       bool isBadgeWithinBounds = new Rect(adorned.Bounds.Size).Contains(badgeRect);
       // Clipping is only touched when the result changes, so repeated size or bounds events do not
       // force a new arrange of the whole adorner layer each time.
