@@ -71,7 +71,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 		/// unknown host counts as visible. For example, with IsActive false the badge is hidden
 		/// even if IsVisible is set true.
 		/// </summary>
-		private static bool CoerceIsVisoble(AvaloniaObject d, bool baseValue)
+		private static bool CoerceIsVisible(AvaloniaObject d, bool baseValue)
 			=> d is Badge badge 
 				? badge.IsAdornedElementVisible ?? true
 					? baseValue
@@ -86,7 +86,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			// visibility behaviour.
 			Visual.IsVisibleProperty.OverrideMetadata(
 				typeof(Badge),
-				new StyledPropertyMetadata<bool>(coerce : CoerceIsVisoble));
+				new StyledPropertyMetadata<bool>(coerce : CoerceIsVisible));
 
 			KindProperty.Changed.AddClassHandler<Badge>((x, e) => x.UpdatePseudoClasses());
 			ContentProperty.Changed.AddClassHandler<Badge>((x, e) => x.UpdatePseudoClasses());
