@@ -130,11 +130,10 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
                 var translateToSelectedItemTransform = selectedItemContainer.TransformToVisual(this.Presenter);
                 if (translateToSelectedItemTransform.HasValue)
                 {
-                    var translateToSelectedItemTransform2 = translateToSelectedItemTransform.GetValueOrDefault();
                     // Maps the item's own origin into presenter coordinates. An item whose
                     // top-left lies 120 right of the presenter origin gives destinationX 120 and
                     // destinationY 0.
-                    var selectedItemTopLeft = translateToSelectedItemTransform2.Transform(default);
+                    var selectedItemTopLeft = translateToSelectedItemTransform.Value.Transform(default);
                     destinationX = selectedItemTopLeft.X;
                     destinationY = selectedItemTopLeft.Y;
                 }
@@ -165,7 +164,7 @@ public class SegmentedBar : SelectingItemsControl, IOrientedElement
                         new(Layoutable.WidthProperty, selectedItemContainer.Bounds.Width),
                     },
                     isAnimationEnabled ? AnimationSettings.Instance.StandardMoveDuration : AnimationSettings.Instance.InstantDuration,
-                    isAnimationEnabled ? (Easing?)AnimationSettings.Instance.StandardMoveEasing : null);
+                    isAnimationEnabled ? AnimationSettings.Instance.StandardMoveEasing : null);
 
                 // Skips the hiding below.
                 return;
