@@ -82,16 +82,16 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			if (
 					!e.Handled &&
 					ItemsControl.ItemsControlFromItemContainer(this) is SegmentedBar owner &&
-					e.GetCurrentPoint(this) is PointerPoint pp &&
-					pp.Properties.PointerUpdateKind is PointerUpdateKind p && (p == PointerUpdateKind.LeftButtonPressed || p == PointerUpdateKind.RightButtonPressed))
+					e.GetCurrentPoint(this) is PointerPoint point &&
+					point.Properties.PointerUpdateKind is PointerUpdateKind updateKind && (updateKind == PointerUpdateKind.LeftButtonPressed || updateKind == PointerUpdateKind.RightButtonPressed))
 			{
 				// Update selection immediately since this is how the tab control works and feels the best
-				if (pp.Pointer.Type == PointerType.Mouse)
+				if (point.Pointer.Type == PointerType.Mouse)
 					e.Handled = owner.UpdateSelectionFromPointerEvent(this, e);
 				else
 				{
 					// Track the press position to verify on release
-					this.pressedPoint = pp.Position;
+					this.pressedPoint = point.Position;
 				}
 			}
 		}
@@ -108,17 +108,17 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
 			if (!e.Handled && pressedPoint != null && ((e.InitialPressMouseButton is MouseButton.Left) || (e.InitialPressMouseButton is MouseButton.Right)))
 			{
 				// Verify released on the same item
-				var pp = e.GetCurrentPoint(this);
+				var point = e.GetCurrentPoint(this);
 				// Falls back to a 4x4 tap size when the application has no platform
 				// settings.
-				var tapSize = Application.Current?.PlatformSettings?.GetTapSize(pp.Pointer.Type) ?? new Size(4, 4);
+				var tapSize = Application.Current?.PlatformSettings?.GetTapSize(point.Pointer.Type) ?? new Size(4, 4);
 				// A zero-size rect at the press point, grown by the tap size on each side; with
 				// the 4x4 fallback, a press at (10,10) gives a 8x8 area from (6,6) to (14,14).
 				var tapRect = new Rect(this.pressedPoint.Value, new Size()).Inflate(new Thickness(tapSize.Width, tapSize.Height));
 
 				// Both tests are exclusive, so a release exactly on the item's edge or on the tap
 				// area's edge does not select.
-				if (new Rect(this.Bounds.Size).ContainsExclusive(pp.Position) && tapRect.ContainsExclusive(pp.Position))
+				if (new Rect(this.Bounds.Size).ContainsExclusive(point.Position) && tapRect.ContainsExclusive(point.Position))
 				{
 					if (ItemsControl.ItemsControlFromItemContainer(this) is SegmentedBar owner && owner.UpdateSelectionFromPointerEvent(this, e))
 					{
