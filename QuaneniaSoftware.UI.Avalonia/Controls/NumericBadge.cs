@@ -23,10 +23,10 @@ public class NumericBadge : Badge
 	{
 		// Content is derived from Count, so any content set directly on a NumericBadge is
 		// replaced.
-		ContentControl.ContentProperty.OverrideMetadata<NumericBadge>(new StyledPropertyMetadata<object?>(coerce: static (obj, c) =>
+		ContentControl.ContentProperty.OverrideMetadata<NumericBadge>(new StyledPropertyMetadata<object?>(coerce: static (target, content) =>
 		{
-			if (obj is not NumericBadge badge)
-				return c;
+			if (target is not NumericBadge badge)
+				return content;
 
 			var count = badge.Count;
 			// Negative counts, including the default of -1, show no text.
