@@ -248,8 +248,7 @@ public class Avatar : Button {
 			if (double.IsPositiveInfinity(dimension)) {
 				// Under unbounded space, such as a StackPanel axis, the AvatarGroup default item
 				// length is used so the square keeps a finite size.
-				var itemLength = AvatarGroup.ItemLengthProperty.GetDefaultValue(typeof(AvatarGroup));
-				dimension = itemLength;
+				dimension = AvatarGroup.ItemLengthProperty.GetDefaultValue(typeof(AvatarGroup));
 			}
 			var newDesiredSize = new Size(dimension, dimension);
 
