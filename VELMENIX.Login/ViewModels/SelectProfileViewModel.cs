@@ -30,7 +30,7 @@ public partial class SelectProfileViewModel : ObservableObject
     public SelectProfileViewModel()
     {
         Title = "选择配置";
-        Icon = (MaterialIconKind)3360;
+        Icon = MaterialIconKind.FormatWrapSquare;
         // Scheduling on the current synchronization context runs this body on the UI thread, and
         // the awaits resume there, so the bound properties change on it. The constructor must run
         // on a thread that has a synchronization context.
