@@ -284,13 +284,13 @@ public partial class WebView2 : NativeControlHost, IDisposable
                 // Registers the "extension" custom scheme and enables browser extensions. Both
                 // must be set before the environment is created; they cannot be changed
                 // afterwards.
-                var op = new CoreWebView2EnvironmentOptions(null, null, null, false,
+                var environmentOptions = new CoreWebView2EnvironmentOptions(null, null, null, false,
                     new List<CoreWebView2CustomSchemeRegistration>([
                         new CoreWebView2CustomSchemeRegistration("extension") { }
                     ]));
-                op.AreBrowserExtensionsEnabled = true;
-                op.EnableTrackingPrevention = false;
-                Environment = await CoreWebView2Environment.CreateAsync(null, UserDataFolder, op);
+                environmentOptions.AreBrowserExtensionsEnabled = true;
+                environmentOptions.EnableTrackingPrevention = false;
+                Environment = await CoreWebView2Environment.CreateAsync(null, UserDataFolder, environmentOptions);
 
             }
 
@@ -372,33 +372,32 @@ public partial class WebView2 : NativeControlHost, IDisposable
                     // Queried again so extensions installed just above are included.
                     exts = await CoreWebView2.Profile.GetBrowserExtensionsAsync();
                    
-                    foreach (var ccee in exts)
+                    foreach (var browserExtension in exts)
                     {
                         try
                         {
                             // Every extension in the profile is enabled, including ones not found
                             // in ExtensionFolder.
-                            await ccee.EnableAsync(true);
+                            await browserExtension.EnableAsync(true);
 
                             // Only extensions with a matching folder in ExtensionFolder become
                             // ExtensionPlug entries. The first subfolder is used again as the base
                             // path.
-                            var ep = Path.Combine(ExtensionFolder, ccee.Id);
+                            var extensionPath = Path.Combine(ExtensionFolder, browserExtension.Id);
 
-                            if (Directory.Exists(ep))
+                            if (Directory.Exists(extensionPath))
                             {
                                 ExtensionPlug extension = new ExtensionPlug()
                                 {
-                                    Id = ccee.Id,
-                                    Name = ccee.Name,
-                                    BasePath = Directory.GetDirectories(ep).First()
+                                    Id = browserExtension.Id,
+                                    Name = browserExtension.Name,
+                                    BasePath = Directory.GetDirectories(extensionPath).First()
                                 };
 
 
-                                var obj = JsonConvert.DeserializeObject<JObject>(
+                                extension.Manifest = JsonConvert.DeserializeObject<JObject>(
                                     await File.ReadAllTextAsync(
                                         Path.Combine(extension.BasePath, "manifest.json")));
-                                extension.Manifest = obj;
 
                                 // Maps a virtual host named after the extension id to its base
                                 // folder, so pages can load the extension's files by that host.
