@@ -17,7 +17,7 @@ public class CoreWebView2HostWindow : IDisposable
     /// New HWND windows need a parent. The easiest way to have a new window parented
     /// to another HWND is to supply the parent handle to the constructor.
     /// </summary>
-    private readonly IntPtr _oldHandle;
+    private readonly IntPtr _originalWndProc;
     private readonly IntPtr _parentHandle;
 
     /// <summary>
@@ -256,7 +256,7 @@ public class CoreWebView2HostWindow : IDisposable
                     // The fill uses the whole client rectangle rather than the update region.
                     // BeginPaint/EndPaint are never called here, so the original procedure is
                     // what validates the region afterwards.
-                    GetClientRect(hwnd, out var c);
+                    GetClientRect(hwnd, out var clientRect);
 
                     // The Graphics object holds a device context for the window, so it is disposed
                     // at the end of each paint to release that context.
@@ -264,7 +264,7 @@ public class CoreWebView2HostWindow : IDisposable
                     {
                         // RECT holds edges, not a size, so width and height are computed. For
                         // example, left 0 and right 800 gives a width of 800.
-                        g.FillRectangle(Brushes.White, c.left, c.top, c.right - c.left, c.bottom - c.top);
+                        g.FillRectangle(Brushes.White, clientRect.left, clientRect.top, clientRect.right - clientRect.left, clientRect.bottom - clientRect.top);
                     }
                 }
                 break;
@@ -275,7 +275,7 @@ public class CoreWebView2HostWindow : IDisposable
 
         // Forwarding to the procedure that was subclassed keeps the window's own handling, such as
         // erasing, validation and destruction, working for every message.
-        return CallWindowProc(_oldHandle, hwnd, msg, wParam, lParam);
+        return CallWindowProc(_originalWndProc, hwnd, msg, wParam, lParam);
     }
 
     /// <summary>
@@ -336,7 +336,7 @@ public class CoreWebView2HostWindow : IDisposable
         // The procedure is swapped in only after the window exists. Messages sent during creation,
         // such as the first WM_SIZE, go to the original "static" procedure. The old pointer is
         // kept so that Dispose can put it back.
-        _oldHandle = SetWindowLongPtr(Handle, GWL_WNDPROC, Marshal.GetFunctionPointerForDelegate(_wndProcDelegate));
+        _originalWndProc = SetWindowLongPtr(Handle, GWL_WNDPROC, Marshal.GetFunctionPointerForDelegate(_wndProcDelegate));
     }
 
     /// <summary>
@@ -353,7 +353,7 @@ public class CoreWebView2HostWindow : IDisposable
         Handle = childHandle;
         // This subclasses the caller's existing window. If it returns zero, Dispose skips
         // restoring the old procedure.
-        _oldHandle = SetWindowLongPtr(Handle, GWL_WNDPROC, Marshal.GetFunctionPointerForDelegate(_wndProcDelegate));
+        _originalWndProc = SetWindowLongPtr(Handle, GWL_WNDPROC, Marshal.GetFunctionPointerForDelegate(_wndProcDelegate));
     }
 
     /// <summary>
@@ -409,7 +409,7 @@ public class CoreWebView2HostWindow : IDisposable
     public void Dispose()
     {
         // Revert to original window procedure
-        if (_oldHandle != IntPtr.Zero) _ = SetWindowLongPtr(Handle, GWL_WNDPROC, _oldHandle);
+        if (_originalWndProc != IntPtr.Zero) _ = SetWindowLongPtr(Handle, GWL_WNDPROC, _originalWndProc);
 
         // The original procedure has already been restored at this point, so the messages produced
         // while the window is destroyed do not reach WndProc.
