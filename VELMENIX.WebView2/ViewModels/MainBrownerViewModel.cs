@@ -184,7 +184,7 @@ namespace VELMENIX.WebView2.ViewModels
                         // A manifest may have no icons entry; the plugin then has no icon.
                         Icon = ep.Manifest["icons"]?.First is JProperty icon ? new Bitmap(Path.Combine(ep.BasePath, icon.Value.ToString())) : null,
                         ParentView2=webView,
-                        MainBrownerView =this
+                        MainBrownerViewModel =this
                     };
                 }));
             };

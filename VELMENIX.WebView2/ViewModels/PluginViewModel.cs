@@ -18,7 +18,7 @@ namespace VELMENIX.WebView2.ViewModels
         public ExtensionPlug ExtensionPlug { get; set; }
         public Bitmap Icon { get; set; }
         public WebView2 ParentView2 { get; set; }
-        public MainBrownerViewModel MainBrownerView { get; set; }
+        public MainBrownerViewModel MainBrownerViewModel { get; set; }
         public double Width { get; set; } = 400;
         public double Height { get; set; } = 600;
 
