@@ -222,10 +222,10 @@ namespace VELMENIX.Login.ViewModels
                     AppState.Software = SelectedApiSoftwareDto;
                     var timeSpan = DateTime.UtcNow - loginResult.Data.ExpirationDate;
                     var days = (int)timeSpan.TotalDays;
-                    var timeSpan2 = TimeSpan.FromDays(timeSpan.TotalDays - days);
-                    var hours = timeSpan2.Hours;
-                    var minutes = timeSpan2.Minutes;
-                    var seconds = timeSpan2.Seconds;
+                    var partOfDay = TimeSpan.FromDays(timeSpan.TotalDays - days);
+                    var hours = partOfDay.Hours;
+                    var minutes = partOfDay.Minutes;
+                    var seconds = partOfDay.Seconds;
                     var timeRemaining = $"{-days}天 {-hours:D2}时 {-minutes:D2}分 {-seconds:D2}秒";
                     var message = "恭喜你、登录成功！\n剩余可用时间为 " + timeRemaining;
                     await UserPromptBuilder.Configure()
