@@ -57,7 +57,7 @@ public partial class SelectProfileViewModel : ObservableObject
     }
 
     [RelayCommand]
-    public void SelectConfirmCommand()
+    public void SelectConfirm()
     {
         // If no profiles loaded, this is the default pair, so Key is 0.
         AppState.ProfileId = SelectedProfileInfo.Key;
