@@ -189,7 +189,7 @@ namespace VELMENIX.Login.ViewModels
         [RelayCommand]
         public async Task Login()
         {
-            if (_selectedApiSoftwareDto is null)
+            if (SelectedApiSoftwareDto is null)
                 return;
             if (string.IsNullOrWhiteSpace(UserName) || string.IsNullOrWhiteSpace(Password))
             {
