@@ -653,7 +653,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IEnumerable ButtonItems
         {
-            get => (IEnumerable)GetValue(ButtonItemsProperty);
+            get => GetValue(ButtonItemsProperty);
             set => SetValue(ButtonItemsProperty, value);
         }
 
@@ -662,7 +662,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string ButtonItemsClipboardText
         {
-            get => (string)GetValue(ButtonItemsClipboardTextProperty);
+            get => GetValue(ButtonItemsClipboardTextProperty);
             set => SetValue(ButtonItemsClipboardTextProperty, value);
         }
 
@@ -671,7 +671,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public HorizontalAlignment ButtonItemsHorizontalAlignment
         {
-            get => (HorizontalAlignment)GetValue(ButtonItemsHorizontalAlignmentProperty);
+            get => GetValue(ButtonItemsHorizontalAlignmentProperty);
             set => SetValue(ButtonItemsHorizontalAlignmentProperty, value);
         }
 
@@ -680,7 +680,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public ControlTheme ButtonTheme
         {
-            get => (ControlTheme)GetValue(ButtonThemeProperty);
+            get => GetValue(ButtonThemeProperty);
             set => SetValue(ButtonThemeProperty, value);
         }
 
@@ -689,7 +689,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string ContentClipboardText
         {
-            get => (string)GetValue(ContentClipboardTextProperty);
+            get => GetValue(ContentClipboardTextProperty);
             set => SetValue(ContentClipboardTextProperty, value);
         }
 
@@ -698,7 +698,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string DefaultButtonClasses
         {
-            get => (string)GetValue(DefaultButtonClassesProperty);
+            get => GetValue(DefaultButtonClassesProperty);
             set => SetValue(DefaultButtonClassesProperty, value);
         }
 
@@ -707,7 +707,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public MessageBoxResult DefaultResult
         {
-            get => (MessageBoxResult)GetValue(DefaultResultProperty);
+            get => GetValue(DefaultResultProperty);
             set => SetValue(DefaultResultProperty, value);
         }
 
@@ -716,7 +716,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public int Elevation
         {
-            get => (int)GetValue(ElevationProperty);
+            get => GetValue(ElevationProperty);
             set => SetValue(ElevationProperty, value);
         }
 
@@ -734,7 +734,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string FooterClipboardText
         {
-            get => (string)GetValue(FooterClipboardTextProperty);
+            get => GetValue(FooterClipboardTextProperty);
             set => SetValue(FooterClipboardTextProperty, value);
         }
 
@@ -743,7 +743,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IImage FooterImageSource
         {
-            get => (IImage)GetValue(FooterImageSourceProperty);
+            get => GetValue(FooterImageSourceProperty);
             set => SetValue(FooterImageSourceProperty, value);
         }
 
@@ -770,7 +770,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IDataTemplate FooterTemplate
         {
-            get => (IDataTemplate)GetValue(FooterTemplateProperty);
+            get => GetValue(FooterTemplateProperty);
             set => SetValue(FooterTemplateProperty, value);
         }
 
@@ -779,7 +779,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IBrush HeaderBackground
         {
-            get => (IBrush)GetValue(HeaderBackgroundProperty);
+            get => GetValue(HeaderBackgroundProperty);
             set => SetValue(HeaderBackgroundProperty, value);
         }
 
@@ -788,7 +788,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IBrush HeaderBorderBrush
         {
-            get => (IBrush)GetValue(HeaderBorderBrushProperty);
+            get => GetValue(HeaderBorderBrushProperty);
             set => SetValue(HeaderBorderBrushProperty, value);
         }
 
@@ -797,7 +797,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public Thickness HeaderBorderThickness
         {
-            get => (Thickness)GetValue(HeaderBorderThicknessProperty);
+            get => GetValue(HeaderBorderThicknessProperty);
             set => SetValue(HeaderBorderThicknessProperty, value);
         }
 
@@ -806,7 +806,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string HeaderClipboardText
         {
-            get => (string)GetValue(HeaderClipboardTextProperty);
+            get => GetValue(HeaderClipboardTextProperty);
             set => SetValue(HeaderClipboardTextProperty, value);
         }
 
@@ -815,7 +815,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public double HeaderFontSize
         {
-            get => (double)GetValue(HeaderFontSizeProperty);
+            get => GetValue(HeaderFontSizeProperty);
             set => SetValue(HeaderFontSizeProperty, value);
         }
 
@@ -824,7 +824,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IBrush HeaderForeground
         {
-            get => (IBrush)GetValue(HeaderForegroundProperty);
+            get => GetValue(HeaderForegroundProperty);
             set => SetValue(HeaderForegroundProperty, value);
         }
 
@@ -833,7 +833,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public ICommand HelpCommand
         {
-            get => (ICommand)GetValue(HelpCommandProperty);
+            get => GetValue(HelpCommandProperty);
             set => SetValue(HelpCommandProperty, value);
         }
 
@@ -851,7 +851,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public ScrollBarVisibility HorizontalScrollBarVisibility
         {
-            get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty);
+            get => GetValue(HorizontalScrollBarVisibilityProperty);
             set => SetValue(HorizontalScrollBarVisibilityProperty, value);
         }
 
@@ -860,7 +860,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public bool IsAnimationEnabled
         {
-            get => (bool)GetValue(IsAnimationEnabledProperty);
+            get => GetValue(IsAnimationEnabledProperty);
             set => SetValue(IsAnimationEnabledProperty, value);
         }
 
@@ -869,7 +869,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public bool IsShadowEnabled
         {
-            get => (bool)GetValue(IsShadowEnabledProperty);
+            get => GetValue(IsShadowEnabledProperty);
             set => SetValue(IsShadowEnabledProperty, value);
         }
 
@@ -878,7 +878,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public Color ShadowColor
         {
-            get => (Color)GetValue(ShadowColorProperty);
+            get => GetValue(ShadowColorProperty);
             set => SetValue(ShadowColorProperty, value);
         }
 
@@ -887,7 +887,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public double ShadowOpacity
         {
-            get => (double)GetValue(ShadowOpacityProperty);
+            get => GetValue(ShadowOpacityProperty);
             set => SetValue(ShadowOpacityProperty, value);
         }
 
@@ -896,7 +896,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public MessageBoxButtons StandardButtons
         {
-            get => (MessageBoxButtons)GetValue(StandardButtonsProperty);
+            get => GetValue(StandardButtonsProperty);
             set => SetValue(StandardButtonsProperty, value);
         }
 
@@ -905,7 +905,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public MessageBoxImage StandardStatusImage
         {
-            get => (MessageBoxImage)GetValue(StandardStatusImageProperty);
+            get => GetValue(StandardStatusImageProperty);
             set => SetValue(StandardStatusImageProperty, value);
         }
 
@@ -914,7 +914,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IImage StatusImageSource
         {
-            get => (IImage)GetValue(StatusImageSourceProperty);
+            get => GetValue(StatusImageSourceProperty);
             set => SetValue(StatusImageSourceProperty, value);
         }
 
@@ -932,7 +932,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IBrush TrayBackground
         {
-            get => (IBrush)GetValue(TrayBackgroundProperty);
+            get => GetValue(TrayBackgroundProperty);
             set => SetValue(TrayBackgroundProperty, value);
         }
         
@@ -941,7 +941,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IBrush TrayForeground
         {
-            get => (IBrush)GetValue(TrayForegroundProperty);
+            get => GetValue(TrayForegroundProperty);
             set => SetValue(TrayForegroundProperty, value);
         }
 
@@ -959,7 +959,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
-            get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty);
+            get => GetValue(VerticalScrollBarVisibilityProperty);
             set => SetValue(VerticalScrollBarVisibilityProperty, value);
         }
 
@@ -995,7 +995,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public bool IsChecked
         {
-            get => (bool)GetValue(IsCheckedProperty);
+            get => GetValue(IsCheckedProperty);
             set => SetValue(IsCheckedProperty, value);
         }
 
@@ -1004,7 +1004,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public bool IsExpanded
         {
-            get => (bool)GetValue(IsExpandedProperty);
+            get => GetValue(IsExpandedProperty);
             set => SetValue(IsExpandedProperty, value);
         }
 
@@ -1031,7 +1031,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string CheckBoxContentClipboardText
         {
-            get => (string)GetValue(CheckBoxContentClipboardTextProperty);
+            get => GetValue(CheckBoxContentClipboardTextProperty);
             set => SetValue(CheckBoxContentClipboardTextProperty, value);
         }
 
@@ -1040,7 +1040,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IDataTemplate CheckBoxContentTemplate
         {
-            get => (IDataTemplate)GetValue(CheckBoxContentTemplateProperty);
+            get => GetValue(CheckBoxContentTemplateProperty);
             set => SetValue(CheckBoxContentTemplateProperty, value);
         }
         
@@ -1058,7 +1058,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public double ContentMaxHeight
         {
-            get => (double)GetValue(ContentMaxHeightProperty);
+            get => GetValue(ContentMaxHeightProperty);
             set => SetValue(ContentMaxHeightProperty, value);
         }
 
@@ -1067,7 +1067,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public double ContentMaxWidth
         {
-            get => (double)GetValue(ContentMaxWidthProperty);
+            get => GetValue(ContentMaxWidthProperty);
             set => SetValue(ContentMaxWidthProperty, value);
         }
 
@@ -1076,7 +1076,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string ExpandedInformationCollapsedHeaderText
         {
-            get => (string)GetValue(ExpandedInformationCollapsedHeaderTextProperty);
+            get => GetValue(ExpandedInformationCollapsedHeaderTextProperty);
             set => SetValue(ExpandedInformationCollapsedHeaderTextProperty, value);
         }
 
@@ -1085,7 +1085,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string ExpandedInformationExpandedHeaderText
         {
-            get => (string)GetValue(ExpandedInformationExpandedHeaderTextProperty);
+            get => GetValue(ExpandedInformationExpandedHeaderTextProperty);
             set => SetValue(ExpandedInformationExpandedHeaderTextProperty, value);
         }
 
@@ -1103,7 +1103,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public string ExpandedInformationContentClipboardText
         {
-            get => (string)GetValue(ExpandedInformationContentClipboardTextProperty);
+            get => GetValue(ExpandedInformationContentClipboardTextProperty);
             set => SetValue(ExpandedInformationContentClipboardTextProperty, value);
         }
 
@@ -1112,7 +1112,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// </summary>
         public IDataTemplate ExpandedInformationContentTemplate
         {
-            get => (IDataTemplate)GetValue(ExpandedInformationContentTemplateProperty);
+            get => GetValue(ExpandedInformationContentTemplateProperty);
             set => SetValue(ExpandedInformationContentTemplateProperty, value);
         }
 
