@@ -513,7 +513,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             if (obj is UserPromptControl userPromptControl)
                 userPromptControl.HasCheckBoxContent = (e.NewValue != null);
 
-            OnPropertyChanged(obj, e);
+            OnLogicalContentChanged(obj, e);
         }
 
         /// <summary>
@@ -521,7 +521,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// is removed before the new one is added, so a replaced value never leaves two children
         /// attached.
         /// </summary>
-        private static void OnPropertyChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
+        private static void OnLogicalContentChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
         {
             if (obj is UserPromptControl userPromptControl)
             {
@@ -540,7 +540,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             // Content has to be recorded in HasExpandedInformationContent before CanExpand is
             // recalculated from it.
             OnExpandedChanged(obj, e);
-            OnPropertyChanged(obj, e);
+            OnLogicalContentChanged(obj, e);
         }
 
         private static void OnExpandedChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
@@ -564,7 +564,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             if (obj is UserPromptControl userPromptControl)
                 userPromptControl.HasFooter = (e.NewValue != null);
 
-            OnPropertyChanged(obj, e);
+            OnLogicalContentChanged(obj, e);
         }
 
         private static void OnHeaderPropertyChanged(AvaloniaObject obj, AvaloniaPropertyChangedEventArgs e)
@@ -576,11 +576,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             userPromptControl.HasAlignedHeader = CalculateHasAlignedHeader(obj, userPromptControl.HasAlignedHeader);
         }
 
-        private static bool CalculateHasAlignedHeader(AvaloniaObject c, bool e)
+        private static bool CalculateHasAlignedHeader(AvaloniaObject obj, bool currentValue)
         {
             // The header is treated as aligned only when it is shown and has a background or
             // border to align.
-            if (c is UserPromptControl { HasHeader: true } userPromptControl)
+            if (obj is UserPromptControl { HasHeader: true } userPromptControl)
             {
                 return (
                     (userPromptControl.HeaderBackground != null) ||
@@ -1184,12 +1184,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
         /// A close result set explicitly always wins; inference is used only when the value is
         /// null.
         /// </summary>
-        private static MessageBoxResult? CoerceCloseResult(AvaloniaObject b, MessageBoxResult? a)
+        private static MessageBoxResult? CoerceCloseResult(AvaloniaObject obj, MessageBoxResult? value)
         {
-            if (a.HasValue)
-                return a;
+            if (value.HasValue)
+                return value;
 
-            if (b is UserPromptControl userPromptControl)
+            if (obj is UserPromptControl userPromptControl)
             {
                 var buttonItems = userPromptControl.ButtonItems?.OfType<Button>() ?? Enumerable.Empty<Button>();
                 // Help is left out because choosing it does not close the prompt, so it can never
@@ -1210,7 +1210,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
                 }
             }
 
-            return a;
+            return value;
         }
 
         private static string CoerceContentClipboardText(AvaloniaObject obj, string value) => ((value == null) && (obj is UserPromptControl self)) ? GetValueAsString(self.Content) : value;
@@ -1229,11 +1229,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             return value;
         }
 
-        private static string CoerceExpandedInformationContentClipboardText(AvaloniaObject b, string defaultValue) => ((defaultValue == null) && (b is UserPromptControl userPromptControl)) ? GetValueAsString(userPromptControl.ExpandedInformationContent) : defaultValue;
+        private static string CoerceExpandedInformationContentClipboardText(AvaloniaObject obj, string value) => ((value == null) && (obj is UserPromptControl userPromptControl)) ? GetValueAsString(userPromptControl.ExpandedInformationContent) : value;
 
-        private static string CoerceFooterClipboardText(AvaloniaObject b, string defaultValue) => (defaultValue == null && b is UserPromptControl userPromptControl) ? GetValueAsString(userPromptControl.Footer) : defaultValue;
+        private static string CoerceFooterClipboardText(AvaloniaObject obj, string value) => (value == null && obj is UserPromptControl userPromptControl) ? GetValueAsString(userPromptControl.Footer) : value;
 
-        private static string CoerceHeaderClipboardText(AvaloniaObject b, string defaultValue) => (defaultValue == null && b is UserPromptControl userPromptControl) ? GetValueAsString(userPromptControl.Header) : defaultValue;
+        private static string CoerceHeaderClipboardText(AvaloniaObject obj, string value) => (value == null && obj is UserPromptControl userPromptControl) ? GetValueAsString(userPromptControl.Header) : value;
 
         private static object CoerceResult(AvaloniaObject obj, object value)
         {
@@ -1250,9 +1250,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
             return value;
         }
 
-        private static IImage CoerceStatusImageSource(AvaloniaObject b, IImage defaultValue)
+        private static IImage CoerceStatusImageSource(AvaloniaObject obj, IImage value)
         {
-            if (defaultValue == null && b is UserPromptControl userPromptControl)
+            if (value == null && obj is UserPromptControl userPromptControl)
             {
                 // Only the four standard images map to keys; any other value, including None,
                 // gives no image.
@@ -1269,7 +1269,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls
                 return (resourceKey != null) ? QuaneniaSoftware.UI.Avalonia.Media.ImageProvider.Default?.GetImageSource(resourceKey) : null;
             }
 
-            return defaultValue;
+            return value;
         }
 
         /// <summary>
