@@ -13,33 +13,33 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
     [ToolboxItem(false)]
     public class UserPromptButtonItemsControl : ItemsControl
     {
-        private void ClearItemStyledProperties(Control c, object item)
+        private void ClearItemStyledProperties(Control container, object item)
         {
-            if (!(c is Button button))
+            if (!(container is Button button))
                 return;
             MessageBoxResult buttonResult;
             // Only a command assigned by InternalPrepareContainerForItem is removed. Commands a
             // user set on the button are left in place.
             if (!(this.TemplatedParent is UserPromptControl templatedParent) || button.Command != templatedParent.SetResultCommand)
                 return;
-            button.Command = (System.Windows.Input.ICommand)null;
+            button.Command = null;
             // The parameter is cleared only when it still equals the button's own result. A
             // parameter the user set to something else survives recycling.
-            if (!Enum.TryParse<MessageBoxResult>(button.CommandParameter != null ? button.CommandParameter.ToString() : (string)null, out buttonResult))
+            if (!Enum.TryParse(button.CommandParameter?.ToString(), out buttonResult))
                 return;
             if (buttonResult != UserPromptControl.GetButtonResult(button))
                 return;
-            button.CommandParameter = (object)null;
+            button.CommandParameter = null;
         }
 
         private static Control InternalCreateContainerForItem()
         {
-            return (Control)new Button();
+            return new Button();
         }
 
-        private void InternalPrepareContainerForItem(Control c, object item)
+        private void InternalPrepareContainerForItem(Control container, object item)
         {
-            if (!(c is Button button))
+            if (!(container is Button button))
                 return;
             // An existing command is never replaced, and nothing happens outside a
             // UserPromptControl template.
@@ -48,8 +48,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Primitives
             // The result is taken from the button when no parameter was given. Clicking then
             // passes that result to SetResultCommand.
             if (button.CommandParameter == null)
-                button.CommandParameter = (object)UserPromptControl.GetButtonResult(button);
-            button.Command = (System.Windows.Input.ICommand)templatedParent.SetResultCommand;
+                button.CommandParameter = UserPromptControl.GetButtonResult(button);
+            button.Command = templatedParent.SetResultCommand;
         }
 
         /// <summary>
