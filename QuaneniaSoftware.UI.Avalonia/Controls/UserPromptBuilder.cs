@@ -546,7 +546,7 @@ public sealed class UserPromptBuilder
 
     // A cancelled response leaves the overlay open and the result unset. The response is parsed by
     // enum name, and anything that does not parse becomes None.
-    void SanitizeResult(object? s, UserPromptResponseEventArgs e)
+    void SanitizeResult(object? sender, UserPromptResponseEventArgs e)
     {
       if (e.Cancel)
         return;
@@ -707,7 +707,7 @@ public sealed class UserPromptBuilder
       {
         // The label keeps its access-key underscores for display, while the clipboard text strips
         // them. For example, "_Save" copies as "Save", and "A__B" copies as "A_B".
-        builder.WithContent((object)label);
+        builder.WithContent(label);
 
         // Remove mnemonic underscores while keeping escaped double underscores as a single underscore
         builder.WithContentClipboardText(label.Replace("__", "<<ESCAPED>>").Replace("_", string.Empty).Replace("<<ESCAPED>>", "_"));
@@ -1638,7 +1638,7 @@ public sealed class UserPromptBuilder
     ISingleViewApplicationLifetime lifetime          => TopLevel.GetTopLevel(lifetime.MainView),
     IClassicDesktopStyleApplicationLifetime lifetime => UserPromptWindow.GetDefaultOwner(null),
     _                                                => null
-  } as TopLevel);
+  });
 
   #endregion Owner
 
@@ -1835,20 +1835,20 @@ public sealed class UserPromptBuilder
   /// <summary>
   /// Enforces strict startup location when <see cref="AutoSize"/> is not <c>true</c>.
   /// </summary>
-  /// <param name="textPromptWindow">The window hosting the prompt.</param>
-  private void OnAfterInitializeWindow(UserPromptWindow textPromptWindow)
+  /// <param name="window">The window hosting the prompt.</param>
+  private void OnAfterInitializeWindow(UserPromptWindow window)
   {
     // This callback is registered only when WindowStartupLocation had a value at build time, which
     // is what makes the null-forgiving access hold.
-    textPromptWindow.WindowStartupLocation = this.WindowStartupLocation!.Value;
+    window.WindowStartupLocation = this.WindowStartupLocation!.Value;
   }
 
   /// <summary>
   /// Responds to the instance attached to the visual tree to auto-size if enabled.
   /// </summary>
-  /// <param name="s">The sender.</param>
+  /// <param name="sender">The sender.</param>
   /// <param name="e">The event args.</param>
-  private void OnInstanceAttachedToVisualTree(object? s, VisualTreeAttachmentEventArgs e)
+  private void OnInstanceAttachedToVisualTree(object? sender, VisualTreeAttachmentEventArgs e)
   {
     if (Instance == null)
       return;
@@ -1887,9 +1887,9 @@ public sealed class UserPromptBuilder
     startupLocation = null;
     // With no preference, both the owner and screen attempts are allowed. CenterOwner allows only
     // the owner attempt, and any other location allows only the screen attempt.
-    var isAutoSizeOnlyRestrictedToOwner = preferredStartupLocation is null or global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
-    var isAutoSizeOnlyRestrictedToParent = preferredStartupLocation is null or not global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
-    if (control is not { } measureable || (!isAutoSizeOnlyRestrictedToOwner && !isAutoSizeOnlyRestrictedToParent))
+    var isOwnerAttemptAllowed = preferredStartupLocation is null or global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
+    var isScreenAttemptAllowed = preferredStartupLocation is null or not global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
+    if (control is null || (!isOwnerAttemptAllowed && !isScreenAttemptAllowed))
       return null;
 
     var owner = ResolveOwner();
@@ -1903,8 +1903,8 @@ public sealed class UserPromptBuilder
     {
       // Without screen information, only the owner attempt can run. If there is no owner either,
       // no width is calculated.
-      isAutoSizeOnlyRestrictedToParent = false;
-      isAutoSizeOnlyRestrictedToOwner = true;
+      isScreenAttemptAllowed = false;
+      isOwnerAttemptAllowed = true;
     }
 
     for (var attempt = 0; attempt < 2; ++attempt)
@@ -1912,8 +1912,8 @@ public sealed class UserPromptBuilder
       // Attempt 0 measures against the owner's client area. Attempt 1 measures against the
       // screen's working area.
       if (attempt == 0 && owner is null) continue;
-      if (attempt == 0 && isAutoSizeOnlyRestrictedToOwner == false) continue;
-      if (attempt == 1 && isAutoSizeOnlyRestrictedToParent == false) continue;
+      if (attempt == 0 && isOwnerAttemptAllowed == false) continue;
+      if (attempt == 1 && isScreenAttemptAllowed == false) continue;
 
       var size = attempt == 0
         ? owner!.ClientSize
@@ -1946,13 +1946,13 @@ public sealed class UserPromptBuilder
       foreach (var item in stepItems)
       {
         desiredWidth = item;
-        measureable.Measure(new Size(item, double.PositiveInfinity));
+        control.Measure(new Size(item, double.PositiveInfinity));
         // An unbounded height result cannot be improved by a wider width, so the search stops
         // there.
-        if (double.IsPositiveInfinity(measureable.DesiredSize.Height))
+        if (double.IsPositiveInfinity(control.DesiredSize.Height))
           break;
 
-        if (measureable.DesiredSize.Height <= maxHeight)
+        if (control.DesiredSize.Height <= maxHeight)
           break;
       }
 
@@ -1960,7 +1960,7 @@ public sealed class UserPromptBuilder
       {
         // The owner attempt is accepted only if the final measurement fits inside the owner.
         // Otherwise the screen attempt runs, when it is allowed.
-        if (measureable.DesiredSize.Width <= size.Width && measureable.DesiredSize.Height <= size.Height)
+        if (control.DesiredSize.Width <= size.Width && control.DesiredSize.Height <= size.Height)
         {
           startupLocation = global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
           return desiredWidth;
