@@ -25,7 +25,7 @@ public class UserPromptWindow : Window {
 	/// Set only while the window is open, so that a result change arriving before opening or after
 	/// closing does not call Close.
 	/// </summary>
-	private bool userPromptResolved;
+	private bool isMonitoringPromptCompletion;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="UserPromptWindow"/> class.
@@ -69,7 +69,7 @@ public class UserPromptWindow : Window {
 	private void DisableMonitoringPromptCompletion() {
 		// This clears the flag as well as unhooking the handler, so a late property change cannot
 		// close a window that has already closed.
-		userPromptResolved = false;
+		isMonitoringPromptCompletion = false;
 		this.UpdateMonitoringPromptCompletion(this.UserPromptControl, false);
 	}
 
@@ -77,7 +77,7 @@ public class UserPromptWindow : Window {
 	/// Enables monitoring of events related to the completion of the prompt.
 	/// </summary>
 	private void EnableMonitoringPromptCompletion() {
-		userPromptResolved = true;
+		isMonitoringPromptCompletion = true;
 
 		this.UpdateMonitoringPromptCompletion(this.UserPromptControl, true);
 	}
@@ -247,7 +247,7 @@ public class UserPromptWindow : Window {
 	/// <param name="e">A <see cref="AvaloniaPropertyChangedEventArgs"/> that contains the event data.</param>
 	private void OnUserPromptPropertyChanged(object? sender, AvaloniaPropertyChangedEventArgs e) {
 		// Ignore changes outside the window's open lifetime.
-		if (!userPromptResolved)
+		if (!isMonitoringPromptCompletion)
 			return;
 
 		// Watch for a result to be set
@@ -262,16 +262,16 @@ public class UserPromptWindow : Window {
 	/// <summary>
 	/// Updates monitoring of events related to the completion of the prompt.
 	/// </summary>
-	/// <param name="c">The <see cref="UserPromptControl"/> to update.</param>
+	/// <param name="userPromptControl">The <see cref="UserPromptControl"/> to update.</param>
 	/// <param name="enabled"><see langword="true"/> to enable monitoring of events related to the completion of the prompt; otherwise, <see langword="false"/> to disable monitoring.</param>
-	private void UpdateMonitoringPromptCompletion(UserPromptControl c, bool enabled) {
-		if (c is null)
+	private void UpdateMonitoringPromptCompletion(UserPromptControl userPromptControl, bool enabled) {
+		if (userPromptControl is null)
 			return;
 
 		if (enabled)
-			c.PropertyChanged += this.OnUserPromptPropertyChanged;
+			userPromptControl.PropertyChanged += this.OnUserPromptPropertyChanged;
 		else
-			c.PropertyChanged -= this.OnUserPromptPropertyChanged;
+			userPromptControl.PropertyChanged -= this.OnUserPromptPropertyChanged;
 	}
 
 	/// <inheritdoc />
