@@ -19,7 +19,7 @@ public static class UserPromptExtensions {
 	/// <param name="buttons">The standard buttons.</param>
 	/// <returns>The results.</returns>
 	public static IEnumerable<MessageBoxResult> ToResults(this MessageBoxButtons buttons)
-		=> buttonOrder.Where(result => buttons.HasFlag((MessageBoxButtons)(int)result));
+		=> buttonOrder.Where(result => buttons.HasFlag((MessageBoxButtons)result));
 
 	/// <summary>
 	/// Returns the button text of a result, with an underscore before its access key.
