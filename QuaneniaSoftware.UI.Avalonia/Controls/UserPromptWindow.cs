@@ -168,7 +168,7 @@ public class UserPromptWindow : Window {
 	private void SetupTitleBarAndContent(UserPromptControl userPromptControl) {
 		Control contentFinal;
 		bool customTitleBarNeeded;
-		// The Linux branch in the constructor sets SystemDecorations to None, so this condition
+		// The Linux branch in the constructor sets WindowDecorations to None, so this condition
 		// holds there too. Only platforms other than Windows and Linux keep the system title bar.
 		if (OperatingSystem.IsWindows() || !WindowDecorations.HasFlag(WindowDecorations.Full)) {
 			// We need to set up our own title bar if we are on Windows
